@@ -5,12 +5,11 @@ using System.Security;
 using System.Windows;
 using System.Web;
 using ManagedCommon.Utils;
+using Tracing = ManagedCommon.Utils.Tracing;
 using ROAHelper;
 using ROAHelper.Utils;
-using SetUp.ExceptionHandling;
 using SetUp.IPPAPIs;
 using SetUp.Utils;
-using ManagedCommon.Utils.Exceptions;
 using IUSWrapper;
 
 namespace SetUp
@@ -207,6 +206,17 @@ namespace SetUp
     }
     namespace IPPCommonTypes
     {
+        /// <summary>
+        /// Error codes the online services answer with; the names are the codes' text.
+        /// </summary>
+        public enum IPPErrorCodes
+        {
+            none = 0,
+            unknown_error,
+            user_exists,
+            no_such_record,
+            invalid_login
+        }
         public class CompanyRequest
         {
             public string CompanyName

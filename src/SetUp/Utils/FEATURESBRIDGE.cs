@@ -82,6 +82,9 @@ namespace SetUp.Utils
         [DllImport("FeaturesBridge.DLL")]
         public static extern string GetRealmIdBeUsedforSetUpbackup();
 
+        [DllImport("FeaturesBridge.DLL")]
+        public static extern string GetLicenseNumber();
+
         [DllImport("FeaturesBridge.DLL", CallingConvention = CallingConvention.Cdecl)]
         public static extern string GetCompanyName();
 

@@ -11,6 +11,7 @@ using DevDefined.OAuth.Consumer;
 using DevDefined.OAuth.Framework;
 
 using Intuit.IntuitSyncManager.SyncManagerServiceCommonTypes;
+using OAuthCredentials = Intuit.IntuitSyncManager.SyncManagerServiceCommonTypes.OAuthCredentials;
 
 using System.Threading;
 using ROAHelper.Model;

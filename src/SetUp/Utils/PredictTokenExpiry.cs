@@ -3,14 +3,10 @@ using System.Windows;
 using System.Windows.Threading;
 using ROAHelper.Utils;
 using ROAHelper.Model;
-using SyncManagerUtils;
 using SetUp.QIM;
 using SetUp.QIM.Utils;
-using SyncManagerContracts.DataContract;
 using ManagedFramework = ManagedConfigEngine;
 using ManagedCommon.Utils.Tracing;
-using SyncManagerUtils.Managers;
-using QBIPPCommonDll;
 using ManagedCommon;
 
 namespace SetUp.Utils

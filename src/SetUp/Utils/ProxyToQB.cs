@@ -2,13 +2,8 @@ using System;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Windows;
-using ManagedCommon.Configuration.OperationalSchema;
 using ManagedCommon.Utils.Tracing;
-using SetUp.ControlHelper;
-using SetUp.FDEIntegrationHandler;
-using SetUp.FDEIntegrationHandler.Subscription;
 using SetUp.IPPAPIs;
-using SetUp.Win7Controls.Content;
 
 namespace SetUp.Utils
 {

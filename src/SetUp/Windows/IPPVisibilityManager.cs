@@ -1,5 +1,5 @@
 using EcoSystemConfiguration;
-using ManagedCommon.Utils;
+using ManagedCommon.Utils.Tracing;
 using SetUp.IPPAPIs;
 using SetUp.Utils;
 using System;

@@ -12,7 +12,7 @@ using System.Threading;
 using System.Text.RegularExpressions;
 using IPPMessages;
 using DataSyncUtils;
-using Intuit.IntuitSyncManager;
+using SyncServicesConfig = Intuit.IntuitSyncManager.SyncServicesConfig;
 using ManagedCommon.Utils.Tracing;
 using SetUp.IPPAPIs;
 using SetUp.IPPCommonTypes;
@@ -470,7 +470,7 @@ namespace SetUp.Windows
             if (IsStartSycnEnabled() && strCompanyFile.Equals(string.Empty) == false && IsAlreadySynced() == false)
             {
                 m_ProxyQB.TrackLoginSync(CURRENT_TRACKING_WINDOW + " : ESIOptforSync");
-                bSuccess = mgrOps.CreateIPPCompany(QBInformation.GetCurrentCompanyName(), bisFromLogin: false);
+                bSuccess = mgrOps.CreateIPPCompany(QBInformation.GetCurrentCompanyName(), bSample: false);
                 //After all the conditions are met here, initiate the sync now.
                 mgrOps.StartSetupForCompanyFileAtNow();
             }

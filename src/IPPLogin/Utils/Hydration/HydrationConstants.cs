@@ -7,13 +7,13 @@ using Intuit;
 using ManagedCommon.Utils;
 using ManagedCommon.Utils.Tracing;
 using Intuit.IntuitSyncManager.SyncManagerServiceCommonTypes;
+using OAuthCredentials = Intuit.IntuitSyncManager.SyncManagerServiceCommonTypes.OAuthCredentials;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Json;
 using IPPLogin.Utils.IDSBridge;
 using System.Web.Script.Serialization;
 using System.Net.NetworkInformation;
 using System.Collections.Generic;
-using Intuit.EIMNG.EIS.Data;
 using SetUp.QIM;
 using ROAHelper;
 using ROAHelper.Model;
@@ -21,8 +21,6 @@ using ROAHelper.Utils;
 using SetUp;
 using System.Web;
 using IPPLogin.Utils.Hydration;
-using IPPLogin.Utils.SyncManager;
-using ManagedCommon.TransactionEvents.json;
 
 namespace IPPLogin.Utils.Hydration
 {
@@ -82,7 +80,7 @@ namespace IPPLogin.Utils.Hydration
 
                 Dictionary<string, string> additionalHttpHeaders = new Dictionary<string, string>();
                 additionalHttpHeaders.Add(_xoauth_opaque_token, SetUp.QIM.QBIdentityManager.Instance.GetCurrentIAMUser());
-                additionalHttpHeaders.Add(_xoauth_license_number, FEATURESBRIDGE.GetLicenseNumber());
+                additionalHttpHeaders.Add(_xoauth_license_number, SetUp.Utils.FEATURESBRIDGE.GetLicenseNumber());
 
                 SetUp.Utils.OAuthWebRequestProcessor requestProcessor = new SetUp.Utils.OAuthWebRequestProcessor(oAuthToken);
 

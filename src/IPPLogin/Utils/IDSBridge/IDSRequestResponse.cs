@@ -39,7 +39,7 @@ namespace IPPLogin.Utils.IDSBridge
 
                 Dictionary<string, string> additionalHttpHeaders = new Dictionary<string, string>();
                 additionalHttpHeaders.Add(xoauth_opaque_token, SetUp.QIM.QBIdentityManager.Instance.GetCurrentIAMUser());
-                additionalHttpHeaders.Add(xoauth_license_number, Hydration.FEATURESBRIDGE.GetLicenseNumber());
+                additionalHttpHeaders.Add(xoauth_license_number, SetUp.Utils.FEATURESBRIDGE.GetLicenseNumber());
 
                 SetUp.Utils.OAuthWebRequestProcessor requestProcessor = new SetUp.Utils.OAuthWebRequestProcessor(oAuthToken);
 
