@@ -18,8 +18,9 @@ namespace SetUp.Windows
         {
             IPPLoginUpgrade ippLogin = new IPPLoginUpgrade();
             ippLogin.strCompanyFile = strCompanyFile;
-            ippLogin.SetDisplayMode(mode);
+            // In the window first, so the catch-all modes can set its title.
             Content = ippLogin;
+            ippLogin.SetDisplayMode(mode);
             SizeToContent = SizeToContent.WidthAndHeight;
             WindowStartupLocation = WindowStartupLocation.CenterOwner;
             new WindowInteropHelper(this).Owner = hParent;
