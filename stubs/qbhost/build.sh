@@ -10,6 +10,5 @@ cc() { gcc -shared -fPIC -O2 -Wall -fvisibility=hidden -o "$out/$1" "$src/$2" "$
 cc FeaturesBridge.DLL featuresbridge.c
 cp "$out/FeaturesBridge.DLL" "$out/FeaturesBridge.dll"
 cc RealmMgmt.DLL realmmgmt.c
-cc QBONLI32.DLL qbonli32.c
 cc qbmas32.dll qbmas32.c
 cc wininet.dll wininet.c

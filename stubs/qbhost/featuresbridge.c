@@ -1,5 +1,5 @@
 /* Plain stand-in of the host program's FeaturesBridge.DLL (also built as FeaturesBridge.dll, the
- * name IPPLoginSyncMgr and a few others import): only the exports SetUp calls. Getters answer
+ * name IPPLoginSyncMgr and a few others import): only the exports that SetUp's jobs reach. Getters answer
  * from the state file, setters write it, and host actions append a log line; keys in state.c.
  * Strings: managed `string` arrives and leaves as UTF-8 char*; returned ones are malloc'd (Mono
  * frees them). */
@@ -13,7 +13,6 @@
 #define ACTION(name) EXPORT void name(void) { state_log(#name, ""); }
 #define COMMAND(name) \
     EXPORT int name(const char *text) { state_log(#name, S(text)); return (int)state_int(#name); }
-#define COMMAND0(name) EXPORT int name(void) { state_log(#name, ""); return (int)state_int(#name); }
 
 static void set_int(const char *key, long long v)
 {
@@ -30,26 +29,14 @@ static void log_free(const char *name, char *text)
 
 /* Getters */
 STRING(GetLicenseNumber)
-STRING(GetCompanyName)
-STRING(GetCompanyFilePath)
-STRING(GetEIN)
-STRING(GetLegalState)
-STRING(GetLegalZip)
-STRING(GetLegalCity)
 STRING(GetIndustryName)
 STRING(GetLegalAddress)
 STRING(GetPhoneNumber)
 STRING(GetCompanyType)
-STRING(GetIAMUserId)
 STRING(GetMMAUserIdOfRealm)
-STRING(GetFlavor)
 STRING(GetCompanyFileName)
-STRING(GetMasterAccountId)
-STRING(GetSPAStatus)
 STRING(GetRealmId)
 STRING(GetSyncPreFillUserName)
-EXPORT char *GetOCDableAWSMigrationUrl(const char *ctx) { return state_str("GetOCDableAWSMigrationUrl"); }
-EXPORT char *GetSBSSettingsFor(const char *p) { return state_str("GetSBSSettingsFor"); }
 
 EXPORT char *GetOCDVersionValueFromMessageDB(BOOL isPayment)
 {
@@ -58,10 +45,6 @@ EXPORT char *GetOCDVersionValueFromMessageDB(BOOL isPayment)
 }
 
 FLAG(UserHasMAS)
-FLAG(UserHasKeyEnterCheckService)
-FLAG(UserHasCheckScanService)
-FLAG(IsMASEnable)
-FLAG(QuickSetupInitializeMiscFields)
 FLAG(CanShowIPPWindow)
 FLAG(IsSupportedSKUForEcosysytem)
 FLAG(IsAdminUser)
@@ -71,7 +54,6 @@ FLAG(IsSingleLicense)
 FLAG(IsSecondaryAccountToBeUsed)
 FLAG(OIIDuringCreateCompany)
 FLAG(IsGuestUserWorkflowDisabledFromDCE)
-EXPORT BOOL GetADRContent(const char *file) { return state_bool("GetADRContent"); }
 EXPORT BOOL checkifRealmMergeisEnabled(const char *f) { return state_bool("checkifRealmMergeisEnabled"); }
 EXPORT BOOL checkIfCoreOrPayrollGrantExits(const char *realm)
 {
@@ -85,7 +67,6 @@ EXPORT BOOL IsUserMMAAndSuperAdminOfInputRealm(int32_t *status, const char *real
     return state_bool("IsUserMMAAndSuperAdminOfInputRealm");
 }
 
-EXPORT int16_t GetQPaafStatus(void) { return (int16_t)state_int("GetQPaafStatus"); }
 
 EXPORT int GetQBDataPrivateProfileInt(const char *section, const char *key)
 {
@@ -114,19 +95,11 @@ EXPORT BOOL GetQBInstalledEmailId(const char *license, char **email)
     return 0;
 }
 
-EXPORT void GetQBInfoPrivateProfileString(const char *section, const char *key, char **value)
-{
-    char *k = strf("profile.%s.%s", S(section), S(key));
-    if (value) *value = state_str(k);
-    free(k);
-}
-
 EXPORT BOOL DeleteString(char *s) { free(s); return 1; }
 
 EXPORT void *GetQBMainWindow(void) { return NULL; }
 
 /* Setters */
-EXPORT void SetTheAccountEmailID(const char *email) { state_set("GetTheAccountEmailID", S(email)); }
 
 EXPORT void SetVersionToDB(const char *version, BOOL isPayment)
 {
@@ -147,13 +120,6 @@ EXPORT void SetDBPrefFlag(const char *name, const char *value)
     free(k);
 }
 
-EXPORT void UpdateCFFactToEmpty(const char *name)
-{
-    char *k = strf("pref.%s", S(name));
-    state_set(k, "");
-    free(k);
-}
-
 EXPORT void UpdateCFOIIFlag_RealmReClaimDate(void)
 {
     state_set("UpdateCFOIIFlag_RealmReClaimDate", "1");
@@ -170,36 +136,22 @@ EXPORT BOOL UpdateCFOIIFlag_RealmCreatedDetails(void)
     return 1;
 }
 
-EXPORT BOOL clearOIILastLoggedInDate(void)
-{
-    state_set("clearOIILastLoggedInDate", "1");
-    return 1;
-}
-
 EXPORT BOOL UpdateSourceforOIISign(const char *source)
 {
     state_set("UpdateSourceforOIISign", S(source));
     return 1;
 }
 
-EXPORT void SetCompanyState(const char *state) { state_set("SetCompanyState", S(state)); }
 EXPORT void SetIpnEmail(const char *email) { state_set("SetIpnEmail", S(email)); }
 EXPORT void SetMerchantOrderID(const char *id) { state_set("SetMerchantOrderID", S(id)); }
 EXPORT void SetPaafStatusFromESI(int16_t status) { set_int("SetPaafStatusFromESI", status); }
 EXPORT void SetIPNPaymentInfoFromESI(int16_t status) { set_int("SetIPNPaymentInfoFromESI", status); }
-EXPORT void SetPaafMerchantOrderID(int64_t id) { set_int("SetPaafMerchantOrderID", id); }
 
 /* Tracking, messages and host actions: logged */
 EVENT(TrackUserSelection)
 EVENT(TrackLoginSync)
 EVENT(TrackOIIRealmMerge)
 EVENT(TrackROAE)
-EVENT(OpenURLinQBBrowser)
-EVENT(OpenURLinWPFBrowser)
-EVENT(ShowQBMessageWithLink)
-ACTION(getData)
-ACTION(QBSetupChecksReminder)
-ACTION(HideLoginIconOnSuccessfulSignin)
 ACTION(SendRealmDatatoUMS)
 ACTION(AppShellClearCache)
 EXPORT void TrackFormObjEvent(uint64_t code)
@@ -222,22 +174,8 @@ EXPORT BOOL QBConfirmMessage(const char *title, const char *message)
 }
 
 /* Host commands: logged; the return code comes from the state (absent: 0). */
-COMMAND(QBImportAccounts)
-COMMAND(QBImportContacts)
 COMMAND(StartWorksExecuteQBCommand)
-COMMAND(StartWorksExecuteQBCommandDelayed)
-COMMAND(StartWorksLaunchBrowser)
 COMMAND(StartWorksLaunchBrowserModal)
-COMMAND(SaveCompanyInfo)
-COMMAND0(StartWorksWin)
-COMMAND0(QBLaunchPadWin)
-COMMAND0(StartWorksCustomSalesForm)
-
-EXPORT int QBImportItems(const char *xml, int rbType)
-{
-    log_free("QBImportItems", strf("%s|%d", S(xml), rbType));
-    return (int)state_int("QBImportItems");
-}
 
 EXPORT int CreateCompany(const char *name, const char *xml, const int32_t *deselected, int len, void *parent)
 {

@@ -12,7 +12,6 @@ FLAG(IsRealmReclaimEnabled)
 FLAG(preConditionChecksForRealmReClaim)
 FLAG(isReLoginEnabled)
 FLAG(IsRealmCleanUpEnabled)
-FLAG(IspreroSkuStateEnabled)
 
 /* ref BSTR: the BSTR Mono passed in is replaced by a new one. */
 EXPORT void GetSourceWorkflow(BSTR *workflow) { bstr_replace(workflow, state_str("GetSourceWorkflow")); }

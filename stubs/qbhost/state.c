@@ -1,6 +1,6 @@
 /* Plain stand-in of the host program's native DLLs: the shared state file and string helpers,
- * linked into every stand-in library (FeaturesBridge.DLL/.dll, RealmMgmt.DLL, QBONLI32.DLL,
- * qbmas32.dll, wininet.dll). There is no host logic: every answer comes from the state file.
+ * linked into every stand-in library (FeaturesBridge.DLL/.dll, RealmMgmt.DLL, qbmas32.dll,
+ * wininet.dll). There is no host logic: every answer comes from the state file.
  *
  * State file: $HOST_STATE_FILE, default "host.state" in the working folder. One key=value per
  * line, split at the first '='. It is read fresh on every call. A getter answers with the value
@@ -10,65 +10,47 @@
  * Arguments not named below are ignored.
  *
  * Keys read (string, bool or int, named after the export):
- *   FeaturesBridge  strings: GetOCDableAWSMigrationUrl GetLicenseNumber GetCompanyName
- *                   GetCompanyFilePath GetEIN GetLegalState GetLegalZip GetLegalCity
- *                   GetIndustryName GetLegalAddress GetPhoneNumber GetCompanyType GetIAMUserId
- *                   GetMMAUserIdOfRealm GetFlavor GetCompanyFileName
- *                   GetMasterAccountId GetSBSSettingsFor GetSPAStatus GetRealmId
+ *   FeaturesBridge  strings: GetLicenseNumber GetIndustryName GetLegalAddress GetPhoneNumber
+ *                   GetCompanyType GetMMAUserIdOfRealm GetCompanyFileName GetRealmId
  *                   GetSyncPreFillUserName
  *                   GetTheAdminEmailID (ref BSTR)
  *                   GetQBInstalledEmailId (IntPtr out; true only when non-empty)
  *                   GetOCDVersionValueFromMessageDB / GetOCDVersionValueFromMessageDB.payment
  *                   (by isPayment)
- *                   bools: UserHasMAS UserHasKeyEnterCheckService UserHasCheckScanService
- *                   IsPaaFEnabled (1-byte) IsMASEnable GetADRContent
- *                   QuickSetupInitializeMiscFields CanShowIPPWindow IsSupportedSKUForEcosysytem
- *                   IsAdminUser IsDataSyncSetupComplete IsSampleCompanyFile IsSingleLicense
- *                   IsSecondaryAccountToBeUsed checkifRealmMergeisEnabled OIIDuringCreateCompany
+ *                   bools: UserHasMAS IsPaaFEnabled (1-byte) CanShowIPPWindow
+ *                   IsSupportedSKUForEcosysytem IsAdminUser IsDataSyncSetupComplete
+ *                   IsSampleCompanyFile IsSingleLicense IsSecondaryAccountToBeUsed
+ *                   checkifRealmMergeisEnabled OIIDuringCreateCompany
  *                   checkIfCoreOrPayrollGrantExits IsGuestUserWorkflowDisabledFromDCE
  *                   IsUserMMAAndSuperAdminOfInputRealm (status left as passed)
  *                   QBConfirmMessage (the user's answer; also logged)
- *                   ints: GetQPaafStatus (Int16); return codes of the logged host commands
- *                   QBImportAccounts QBImportContacts QBImportItems StartWorksExecuteQBCommand
- *                   StartWorksExecuteQBCommandDelayed StartWorksLaunchBrowser
- *                   StartWorksLaunchBrowserModal StartWorksWin QBLaunchPadWin
- *                   StartWorksCustomSalesForm (0 = success), CreateCompany SaveCompanyInfo
- *                   (> 0 = success)
+ *                   ints: return codes of the logged host commands StartWorksExecuteQBCommand
+ *                   StartWorksLaunchBrowserModal (0 = success), CreateCompany (> 0 = success)
  *   RealmMgmt       ints: GetSomeoneElseRemindMeDays GetTotalSkipDays
  *                   GetSourceWorkflow (ref BSTR)
  *                   bools: OnlyLimitedSkipForAdmin (1-byte) IsOIIRealmMgmtEnabled
  *                   IsRealmReclaimEnabled preConditionChecksForRealmReClaim isReLoginEnabled
- *                   IsRealmCleanUpEnabled IspreroSkuStateEnabled
+ *                   IsRealmCleanUpEnabled
  *   qbmas32         GetIPPEmail GetCompanyFileAuthId (BSTR returns)
  *
  * Prefixed keys (written and read back):
  *   userpref.<name>            WriteUserPreferencesToDB writes, ReadUserDBPreferences reads (BSTR)
- *   pref.<name>                UpdateCFFactToEmpty writes ""
- *   dbpref.<name>              SetDBPrefFlag writes, QBONLI32 ReadPreferencesFromDB reads
- *   profile.<section>.<key>    GetQBInfoPrivateProfileString (IntPtr out, string) and
- *                              GetQBDataPrivateProfileInt (int) read
+ *   dbpref.<name>              SetDBPrefFlag writes
+ *   profile.<section>.<key>    GetQBDataPrivateProfileInt reads (int)
  *
  * Keys written by setters:
- *   GetTheAccountEmailID                  SetTheAccountEmailID(email)
  *   SetVersionToDB / SetVersionToDB.payment   SetVersionToDB(version, isPayment)
  *   UpdateCFOIIFlag_LastLoggedInDate=1|0  UpdateCFOIIFlag_LastLoggedInDate(realmCreateWorkflow)
- *   UpdateCFOIIFlag_RealmReClaimDate=1, UpdateCFOIIFlag_RealmCreatedDetails=1,
- *   clearOIILastLoggedInDate=1, and <Export>=<argument> for SetCompanyState SetPaafStatusFromESI
- *   SetIPNPaymentInfoFromESI SetIpnEmail SetPaafMerchantOrderID SetMerchantOrderID
- *   UpdateSourceforOIISign setReLoginState (RealmMgmt)
+ *   UpdateCFOIIFlag_RealmReClaimDate=1, UpdateCFOIIFlag_RealmCreatedDetails=1, and
+ *   <Export>=<argument> for SetPaafStatusFromESI SetIPNPaymentInfoFromESI SetIpnEmail
+ *   SetMerchantOrderID UpdateSourceforOIISign setReLoginState (RealmMgmt)
  *
  * Lines appended as log=<Export>:<text>:
- *   FeaturesBridge  getData QBSetupChecksReminder TrackFormObjEvent PAAFEventTracker
- *                   HideLoginIconOnSuccessfulSignin TrackUserSelection TrackLoginSync
- *                   OpenURLinQBBrowser OpenURLinWPFBrowser ShowQBMessageWithLink
+ *   FeaturesBridge  TrackFormObjEvent PAAFEventTracker TrackUserSelection TrackLoginSync
  *                   TrackOIIRealmMerge TrackROAE SendRealmDatatoUMS AppShellClearCache
  *                   QBInfoMessage(title|message) QBConfirmMessage(title|message), and the
- *                   host commands QBImportAccounts(xml) QBImportContacts(xml)
- *                   QBImportItems(xml|rbType) StartWorksExecuteQBCommand(cmd)
- *                   StartWorksExecuteQBCommandDelayed(cmd) StartWorksLaunchBrowser(url)
- *                   StartWorksLaunchBrowserModal(url) StartWorksWin QBLaunchPadWin
- *                   StartWorksCustomSalesForm CreateCompany(name|xml|deselected,ids)
- *                   SaveCompanyInfo(xml)
+ *                   host commands StartWorksExecuteQBCommand(cmd)
+ *                   StartWorksLaunchBrowserModal(url) CreateCompany(name|xml|deselected,ids)
  *   RealmMgmt       CheckAndUpdateQBDTGrant
  *   wininet         InternetSetOption(option)
  */
