@@ -50,7 +50,6 @@ namespace Services
         private readonly Dictionary<string, string> consumers = new Dictionary<string, string>();
         private readonly Dictionary<string, Account> accounts = new Dictionary<string, Account>(StringComparer.OrdinalIgnoreCase);
         private readonly Dictionary<string, AccessToken> accessTokens = new Dictionary<string, AccessToken>();
-        private readonly Dictionary<string, Account> opaqueTokens = new Dictionary<string, Account>();
         private readonly Dictionary<string, Bearer> bearers = new Dictionary<string, Bearer>();
         private readonly HttpListener listener = new HttpListener();
         private readonly string basePath;
@@ -392,7 +391,6 @@ namespace Services
         {
             string token, secret, opaque = NewToken();
             NewAccessToken(account, consumerKey, out token, out secret);
-            opaqueTokens.Add(opaque, account);
             Respond(context, 200, Xml, Element("RegisterOAuthResponse", ApiNs, Error("none", "Success") + Leaf("AccessToken", token)
                 + Leaf("AccessTokenSecret", secret) + Leaf("OpaqueToken", opaque)));
         }
