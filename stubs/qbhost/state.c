@@ -7,7 +7,9 @@
  * of the LAST line with its key; no line (or no file) gives false, 0 or "". Bools are true for
  * "1" or "true" (any case). Setters replace the key's line (else append); calls that only happen
  * append `log=<Export>:<text>` (arguments joined with '|'). CR/LF in written text become spaces.
- * Arguments not named below are ignored.
+ * Arguments not named below are ignored. Every reader and writer, native or managed
+ * (HostStubs.HostState), holds flock on "<state file>.lock" (shared to read, exclusive to write),
+ * so a thread's rewrite never drops or half-shows another thread's write.
  *
  * Keys read (string, bool or int, named after the export):
  *   FeaturesBridge  strings: GetOCDableAWSMigrationUrl GetLicenseNumber GetCompanyName
@@ -79,11 +81,28 @@
 #include <stdlib.h>
 #include <string.h>
 #include <strings.h>
+#include <fcntl.h>
+#include <sys/file.h>
+#include <unistd.h>
 
 static const char *state_path(void)
 {
     const char *p = getenv("HOST_STATE_FILE");
     return p && *p ? p : "host.state";
+}
+
+static int lock_state(int op)
+{
+    char *p = strf("%s.lock", state_path());
+    int fd = open(p, O_RDWR | O_CREAT | O_CLOEXEC, 0644);
+    free(p);
+    if (fd >= 0) flock(fd, op);
+    return fd;
+}
+
+static void unlock_state(int fd)
+{
+    if (fd >= 0) close(fd);
 }
 
 char *strf(const char *fmt, ...)
@@ -142,8 +161,10 @@ static char *one_line(const char *s)
 
 char *state_get(const char *key)
 {
+    int lock = lock_state(LOCK_SH);
     char *buf = slurp(), *cur = buf, *line;
     const char *v, *found = NULL;
+    unlock_state(lock);
     if (!buf) return NULL;
     while ((line = next_line(&cur)))
         if ((v = value_of(line, key))) found = v;
@@ -176,6 +197,7 @@ long long state_int(const char *key)
 
 void state_set(const char *key, const char *value)
 {
+    int lock = lock_state(LOCK_EX);
     char *buf = slurp(), *cur = buf, *line, *val = one_line(value);
     int done = 0;
     FILE *f = fopen(state_path(), "wb");
@@ -187,6 +209,7 @@ void state_set(const char *key, const char *value)
         if (!done) fprintf(f, "%s=%s\n", key, val);
         fclose(f);
     }
+    unlock_state(lock);
     free(val);
     free(buf);
 }
@@ -194,12 +217,14 @@ void state_set(const char *key, const char *value)
 void state_log(const char *name, const char *text)
 {
     char *t = one_line(text);
+    int lock = lock_state(LOCK_EX);
     FILE *f = fopen(state_path(), "a+b");
     if (f) {
         if (fseek(f, -1, SEEK_END) == 0 && fgetc(f) != '\n') fputc('\n', f);
         fprintf(f, "log=%s:%s\n", name, t);
         fclose(f);
     }
+    unlock_state(lock);
     free(t);
 }
 
