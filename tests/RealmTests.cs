@@ -55,20 +55,6 @@ sealed class HostThread : SynchronizationContext
     }
 }
 
-static class Widget
-{
-    /// <summary>Signs an existing account in through the sign-in widget, joined to SetUp as LoginUIV2 does.</summary>
-    public static string SignIn(string email)
-    {
-        IUSWPFWidgetAPI.ExecuteIUSWorkflowWindow(new IUSOptions(email), (sender, creds) =>
-        {
-            IPPOperationMgr.IPPinstance.SaveOAuth(sender, creds);
-            return IUSStatusCode.OPERATION_COMPLETE;
-        });
-        return email;
-    }
-}
-
 public class RealmTests : HostTest
 {
     public RealmTests(ServicesFixture services) : base(services) { }
@@ -261,7 +247,8 @@ public class AccessRequestTests : HostTest
     [Fact]
     public void RequestForCACISendsTheRequestToTheAdmin()
     {
-        string email = Widget.SignIn(SignUp());
+        string email = SignUp();
+        Widget.SignIn(email);
         State("GetMMAUserIdOfRealm", "boss@example.com");
 
         ESIUtility.RequestForCACI();
@@ -292,7 +279,8 @@ public class AccessRequestTests : HostTest
     [InlineData(true, "QBInfoMessage:Request Access|Request for access to Account Maintenance Sucessfully sent to admin (boss@example.com).")]
     public void NewAdminWithoutAccessIsAskedToRequestIt(bool confirms, string answer)
     {
-        string email = Widget.SignIn(SignUp());
+        string email = SignUp();
+        Widget.SignIn(email);
         State("IsAdminUser", "1");
         State("GetMMAUserIdOfRealm", "boss@example.com");
         State("QBConfirmMessage", confirms ? "1" : "0");
