@@ -1,5 +1,4 @@
 using System;
-using OnBoardingServiceAccess;
 using ROAHelper.Model;
 using System.Security;
 using System.Windows;

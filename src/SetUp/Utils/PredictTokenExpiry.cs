@@ -7,7 +7,6 @@ using SetUp.QIM;
 using SetUp.QIM.Utils;
 using ManagedFramework = ManagedConfigEngine;
 using ManagedCommon.Utils.Tracing;
-using ManagedCommon;
 
 namespace SetUp.Utils
 {

@@ -3,7 +3,6 @@ using System.IO;
 using System.Net;
 using System.Text;
 using System.Windows;
-using Intuit;
 using ManagedCommon.Utils;
 using ManagedCommon.Utils.Tracing;
 using Intuit.IntuitSyncManager.SyncManagerServiceCommonTypes;
