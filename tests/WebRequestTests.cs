@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using DevDefined.OAuth.Framework;
 using IPPLogin.Utils.IDSBridge;
 using SetUp.QIM;
 using SetUp.Utils;
@@ -64,6 +65,28 @@ public class WebRequestTests : HostTest
         }
     }
 
+    [Theory]
+    [InlineData("PUT", "name=Acme", false)]
+    [InlineData("DELETE", "", true)]
+    public void OAuth1SignsWithTheVerbItSends(string method, string data, bool timeout)
+    {
+        SignUp();
+        var credentials = QBIdentityManager.Instance.GetOauthTokens();
+        using (var server = new FixedServer("<ok/>"))
+        {
+            string url = server.Url + "echo";
+            Assert.Equal("<ok/>", timeout ? Processor().SendWebRequest(url, method, data, 5000) : Processor().SendWebRequest(url, method, data));
+
+            Hit hit = server.Hits.Single();
+            var oauth = hit.Headers["Authorization"].Substring("OAuth ".Length).Split(',').Select(p => p.Split(new[] { '=' }, 2))
+                .ToDictionary(p => p[0].Trim(), p => Uri.UnescapeDataString(p[1].Trim('"')));
+            string signature = oauth["oauth_signature"];
+            oauth.Remove("oauth_signature");
+            Assert.Equal(method, hit.Method);
+            Assert.Equal(signature, OAuthSigner.Sign(hit.Method, new Uri(url), oauth.Concat(OAuthSigner.ParsePairs(hit.Body)), credentials.ConsumerKeySecret, credentials.AccessKeySecret));
+        }
+    }
+
     [Fact]
     public void OAuth2GetAnswersForTheWidgetSignedInUser()
     {
@@ -77,18 +100,46 @@ public class WebRequestTests : HostTest
     }
 
     [Theory]
-    [InlineData(false)]   // no widget sign-in: no OAuth 2 header
-    [InlineData(true)]    // the token expired: the service answers 401
-    public void OAuth2GetAnswersEmptyAndLeavesTheStatusWhenItGetsNoAnswer(bool expired)
+    [InlineData(false)]   // no widget sign-in: no OAuth 2 header, an empty answer
+    [InlineData(true)]    // the token expired: the service's 401 comes through
+    public void OAuth2LeavesTheStatusWhenItGetsNoAnswer(bool expired)
     {
         if (expired)
             Services.ExpireToken(Widget.Bearer(SignedInWithWidget()));
         var status = (HttpStatusCode)0;
+        Func<string> send = () => new OAuthWebRequestProcessor(null).SendWebRequest(Url("oauth2/userinfo"), "GET", "", new Dictionary<string, string>(), ref status);
 
-        string reply = new OAuthWebRequestProcessor(null).SendWebRequest(Url("oauth2/userinfo"), "GET", "", new Dictionary<string, string>(), ref status);
-
-        Assert.Equal("", reply);
+        if (expired)
+            Assert.Equal(HttpStatusCode.Unauthorized, ((HttpWebResponse)Assert.Throws<WebException>(() => send()).Response).StatusCode);
+        else
+            Assert.Equal("", send());
         Assert.Equal((HttpStatusCode)0, status);
+    }
+
+    [Theory]
+    [InlineData(false, "POST", "name=Acme")]
+    [InlineData(false, "GET", "a=1")]
+    [InlineData(true, "POST", "name=Acme")]
+    [InlineData(true, "GET", "a=1")]
+    public void OAuth2SendsOneRequestWithTheHeadersAndTheData(bool timeout, string method, string data)
+    {
+        string bearer = Widget.Bearer(SignedInWithWidget());
+        var headers = new Dictionary<string, string> { { "intuit_realmid", "4242" } };
+        using (var server = new FixedServer("<ok/>"))
+        {
+            var processor = new OAuthWebRequestProcessor(null);
+            var status = (HttpStatusCode)0;
+            string reply = timeout ? processor.SendWebRequestOAuth2(server.Url + "echo", method, data, 5000)
+                : processor.SendWebRequest(server.Url + "echo", method, data, headers, ref status);
+
+            Assert.Equal("<ok/>", reply);
+            Hit hit = server.Hits.Single();
+            Assert.Equal(method, hit.Method);
+            Assert.Equal("Bearer " + bearer, hit.Headers["Authorization"]);
+            Assert.Equal(timeout ? null : "4242", hit.Headers["intuit_realmid"]);
+            Assert.Equal(method == "GET" ? data : "", hit.Query);
+            Assert.Equal(method == "GET" ? "" : data, hit.Body);
+        }
     }
 
     [Fact]
@@ -140,6 +191,7 @@ public class WebRequestTests : HostTest
         Services.ExpireToken(Widget.Bearer(email));
         Assert.Equal(HttpStatusCode.Unauthorized, IDSRequestResponse.GetWebResponse(Url("oauth2/userinfo"), out body));
         Assert.Equal("", body);
+        Assert.NotEqual(HttpStatusCode.OK, IDSRequestResponse.GetWebResponse("not an address", out body));
     }
 
     [Fact]

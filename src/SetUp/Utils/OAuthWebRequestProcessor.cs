@@ -40,7 +40,8 @@ namespace SetUp.Utils
         /// <summary>
         /// Signs with OAuth 1.0a HMAC-SHA1 and returns the response body. For GET, sData is a query
         /// string added to sUrl. For any other verb it goes as form parameters and the request is
-        /// signed as POST. sMethod and sData must not be null, and errors propagate to the caller.
+        /// signed with that verb. sMethod and sData must not be null, and errors propagate to the
+        /// caller.
         /// </summary>
         public String SendWebRequest(string sUrl, string sMethod, string sData)
         {
@@ -79,7 +80,7 @@ namespace SetUp.Utils
                         var request = new Uri(sData.Length > 0 ? sUrl + "?" + sData : sUrl);
                         consumerRequest = session.Request().ForMethod(GET).ForUri(request);
                     }
-                    else // POST
+                    else // POST or another verb
                     {
                         var request = new Uri(sUrl);
                         // To protect any embedded QuickBooks Account ID contained in the POST back data, we need to handled it as a OAuth 1.0a form parameter.
@@ -88,11 +89,11 @@ namespace SetUp.Utils
                             // Form parameters enter the HMAC-SHA1 signature base string, so the
                             // body pairs are covered by the signature.
                             var postBackData = ConvertQueryStringToDictionary(sData);
-                            consumerRequest = session.WithFormParameters(postBackData).Request().ForMethod(POST).ForUri(request);
+                            consumerRequest = session.WithFormParameters(postBackData).Request().ForMethod(sMethod).ForUri(request);
                         }
                         else
                         {
-                            consumerRequest = session.Request().ForMethod(POST).ForUri(request);
+                            consumerRequest = session.Request().ForMethod(sMethod).ForUri(request);
                         }
                     }
                     // Signing uses the access token and secret set on the session above.
@@ -106,8 +107,7 @@ namespace SetUp.Utils
                     var consumerRequestAsConsumerReuqest = consumerRequest as ConsumerRequest;
                     var webRequest = consumerRequestAsConsumerReuqest.ToWebRequest();
 
-                    // The caller's verb is applied as given, even though the request was signed as
-                    // GET or POST.
+                    // The caller's verb is applied as given, the same verb the request was signed with.
                     webRequest.Method = sMethod;
 
                     if (webRequest != null)
@@ -145,8 +145,8 @@ namespace SetUp.Utils
 
         /// <summary>
         /// OAuth 2 variant. It returns an empty string when the current user has no OAuth 2 header.
-        /// Any exception also yields an empty string and leaves responseStatusCode as the caller
-        /// passed it.
+        /// sData goes as in SendWebRequest: a query string for GET, a form-encoded body otherwise.
+        /// Errors propagate, and leave responseStatusCode as the caller passed it.
         /// </summary>
         public String SendWebRequestOAuth2(string sUrl, string sMethod, string sData, ref HttpStatusCode responseStatusCode, bool isHttpResponseNeeded, Dictionary<string, string> headers)
         {
@@ -159,20 +159,27 @@ namespace SetUp.Utils
                 if (hdrs == null)
                     return responseData;
                 // Generate OAuth 2 Request header
-                var client = CreateAuthorizedRequest(hdrs);
+                using var client = CreateAuthorizedRequest(hdrs);
                 // headers must not be null. Add appends to an existing header of the same name
                 // instead of replacing it.
                 foreach(KeyValuePair<string, string> entry in headers)
                 {
                     client.Headers.Add(entry.Key, entry.Value); 
                 }
-                client.DownloadData(sUrl);
 
-                HttpWebRequest webRequest = WebRequest.Create(sUrl) as HttpWebRequest;
+                HttpWebRequest webRequest = WebRequest.Create(sMethod.ToUpperInvariant() == GET && sData.Length > 0 ? sUrl + "?" + sData : sUrl) as HttpWebRequest;
                 if (webRequest != null)
                 {
                     webRequest.Method = sMethod;
-                    webRequest.Headers.Add(hdrs);
+                    webRequest.Headers.Add(client.Headers);
+                    if (sMethod.ToUpperInvariant() != GET && sData.Length > 0)
+                    {
+                        webRequest.ContentType = "application/x-www-form-urlencoded";
+                        using (var sw = new StreamWriter(webRequest.GetRequestStream()))
+                        {
+                            sw.Write(sData);
+                        }
+                    }
                     using (var response = (HttpWebResponse)webRequest.GetResponse())
                     using (var responseStream = new StreamReader(response.GetResponseStream()))
                     {
@@ -186,16 +193,17 @@ namespace SetUp.Utils
                 else
                     throw new Exception("Error: Could not convert to web request.");
             }
-            catch(Exception ex)
+            catch (Exception)
             {
-                ex.ToString();
+                // Allow the error to propagate; wrapping and rethrowing removes any stack trace.
+                throw;
             }
             return responseData;
         }
 
         /// <summary>
-        /// Same OAuth 2 request with a timeout. Unlike the overload above, exceptions propagate
-        /// here. It returns an empty string when no OAuth 2 header is available.
+        /// Same OAuth 2 request with a timeout, without the caller's headers. Exceptions propagate.
+        /// It returns an empty string when no OAuth 2 header is available.
         /// </summary>
         public String SendWebRequestOAuth2(string sUrl, string sMethod, string sData, int sRequestTimeOut)
         {
@@ -203,7 +211,7 @@ namespace SetUp.Utils
             var hdrs = IUSHelper.GetOAuth2Header(new IUSOptions(QIM.QBIdentityManager.Instance.GetCurrentIAMUser()));
             if (hdrs == null)
                 return responseData;
-            HttpWebRequest webRequest = WebRequest.Create(sUrl) as HttpWebRequest;
+            HttpWebRequest webRequest = WebRequest.Create(sMethod.ToUpperInvariant() == GET && sData.Length > 0 ? sUrl + "?" + sData : sUrl) as HttpWebRequest;
             if (webRequest != null)
             {
                 webRequest.Method = sMethod;
@@ -211,6 +219,14 @@ namespace SetUp.Utils
                 // allows five minutes.
                 webRequest.Timeout = sRequestTimeOut;// For Primes call need to increase this Request Timeout attribute to more mins by passing sRequestTimeOut > default value.
                 webRequest.Headers.Add(hdrs);
+                if (sMethod.ToUpperInvariant() != GET && sData.Length > 0)
+                {
+                    webRequest.ContentType = "application/x-www-form-urlencoded";
+                    using (var sw = new StreamWriter(webRequest.GetRequestStream()))
+                    {
+                        sw.Write(sData);
+                    }
+                }
                 using (var response = webRequest.GetResponse())
                 using (var responseStream = new StreamReader(response.GetResponseStream()))
                 {
@@ -258,18 +274,18 @@ namespace SetUp.Utils
                         var request = new Uri(sData.Length > 0 ? sUrl + "?" + sData : sUrl);
                         consumerRequest = session.Request().ForMethod(GET).ForUri(request);
                     }
-                    else // POST
+                    else // POST or another verb
                     {
                         var request = new Uri(sUrl);
                         // To protect any embedded QuickBooks Account ID contained in the POST back data, we need to handled it as a OAuth 1.0a form parameter.
                         if (sData.Length > 0)
                         {
                             var postBackData = ConvertQueryStringToDictionary(sData);
-                            consumerRequest = session.WithFormParameters(postBackData).Request().ForMethod(POST).ForUri(request);
+                            consumerRequest = session.WithFormParameters(postBackData).Request().ForMethod(sMethod).ForUri(request);
                         }
                         else
                         {
-                            consumerRequest = session.Request().ForMethod(POST).ForUri(request);
+                            consumerRequest = session.Request().ForMethod(sMethod).ForUri(request);
                         }
                     }
                     consumerRequest = consumerRequest.SignWithToken();
@@ -314,8 +330,7 @@ namespace SetUp.Utils
 
         public String SendWebRequest(string sUrl, string sMethod, string sData, Dictionary<string, string> headers, ref HttpStatusCode responseStatusCode)
         {
-            // responseStatusCode is written back only when a response arrives; otherwise it keeps
-            // the caller's value.
+            // responseStatusCode is written back only when a response arrives; errors propagate.
             return SendRequest(sUrl, sMethod, sData, headers, ref responseStatusCode, true);
         }
 

@@ -15,13 +15,14 @@ namespace IPPLogin.Utils.IDSBridge
         /// <summary>
         /// Returns Unused when no OAuth credentials are available, OK only when the GET succeeds,
         /// and otherwise the status the request processor reported. If an exception is thrown, the
-        /// last status set is returned, and webResponce keeps whatever it held at that point.
+        /// last status set is returned (Unauthorized when none was), and webResponce keeps
+        /// whatever it held at that point.
         /// </summary>
         public static HttpStatusCode GetWebResponse (string targetURL,out string webResponce)
         {
             string xoauth_opaque_token = "xoauth_opaque_token";
             string xoauth_license_number = "xoauth_license_number";
-            HttpStatusCode retVal = HttpStatusCode.OK;
+            HttpStatusCode retVal = HttpStatusCode.Unauthorized;
             webResponce = string.Empty;
             try
             {
