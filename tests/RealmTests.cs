@@ -163,11 +163,13 @@ public class RealmTests : HostTest
     }
 
     [Theory]
-    [InlineData(true, "R-legacy", "OIIREALMCLEANUP", "2")]
-    [InlineData(false, null, "SRC", "1")]   // the legacy realm is not the user's: a new one
-    public void PaymentsRealmToCoreReusesTheLegacyRealmInCleanUp(bool mma, string reused, string source, string cleanUpState)
+    [InlineData(true, true, "R-legacy", "OIIREALMCLEANUP", "2")]
+    [InlineData(true, false, null, "SRC", "1")]   // the legacy realm is not the user's: a new one
+    [InlineData(false, true, "", null, "1")]      // the merge writes nothing: clean-up stays due
+    public void PaymentsRealmToCoreReusesTheLegacyRealmInCleanUp(bool signedIn, bool mma, string reused, string source, string cleanUpState)
     {
-        Widget.SignIn(SignUp());
+        if (signedIn)
+            Widget.SignIn(SignUp());
         State("IsAdminUser", "1");
         State("userpref.OII_REALM_CLEANUP_STATE", "1");
         State("userpref.SysinfoNGCoreCompanyIDBackup", "R-legacy");

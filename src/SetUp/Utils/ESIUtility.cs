@@ -674,8 +674,6 @@ namespace SetUp.Utils
             {
                 if (realmID != null) { 
                 UpdateCompanyDataToCloudAsync(true, null, realmID, "OIIREALMCLEANUP");
-                // Written right after the update is queued, not when the background sync finishes.
-                FEATURESBRIDGE.WriteUserPreferencesToDB("OII_REALM_CLEANUP_STATE", "2"); //AFTER CORE MERGE COMPLETE, RESET THE FLAG TO 2.                
                 }
             }
             else
@@ -761,6 +759,10 @@ namespace SetUp.Utils
                 {
                     FEATURESBRIDGE.UpdateSourceforOIISign(retValues.SourceOfCreation);
                 }
+                if (retValues.SourceOfCreation == "OIIREALMCLEANUP")
+                {
+                    FEATURESBRIDGE.WriteUserPreferencesToDB("OII_REALM_CLEANUP_STATE", "2"); //AFTER CORE MERGE COMPLETE, RESET THE FLAG TO 2.
+                }
 
                 string requestForCACIKey = ManagedConfigEngine.ConfigEngine.Instance.GetValue("REQUESTFORCACI", "ENABLED");
                 
@@ -806,10 +808,10 @@ namespace SetUp.Utils
             if (config.oauth != null)
             {
 
-                System.Net.WebHeaderCollection webHeaderCollection = ROAHelper.Utils.IUSHelper.GetOAuth2Header(new ROAHelper.Model.IUSOptions(QBIdentityManager.Instance.GetCurrentIAMUser(), false, null));
-                config.iusClass.setOAuth2Headers(webHeaderCollection);
                 try
                 {
+                    System.Net.WebHeaderCollection webHeaderCollection = ROAHelper.Utils.IUSHelper.GetOAuth2Header(new ROAHelper.Model.IUSOptions(QBIdentityManager.Instance.GetCurrentIAMUser(), false, null));
+                    config.iusClass.setOAuth2Headers(webHeaderCollection);
                     bool isAdminUser = FEATURESBRIDGE.IsAdminUser();
                     
                     string IsSameCoreUserNameAsIPP = ManagedConfigEngine.ConfigEngine.Instance.GetValue("CompanyfileCreate", "NonAdminCanCreateRealm");
