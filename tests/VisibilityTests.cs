@@ -27,7 +27,7 @@ public class VisibilityTests : HostTest
     }
 
     [Fact]
-    public void CountryCheckComesFirstAndRecordsNoError()
+    public void CountryCheckComesFirstAndRecordsItsError()
     {
         State("IsCountryCAUK", "1");
         E.SetLastError(E.ErrorId.IPPNotReady);
@@ -35,7 +35,7 @@ public class VisibilityTests : HostTest
 
         Assert.False(manager.DoSystemCheck());
         Assert.False(manager.IsReadyToShowIPP());
-        Assert.Equal("IPP service is down. Please try later.", E.GetLastError());
+        Assert.Equal("This feature is not supported for this country.", E.GetLastError());
     }
 
     [Theory]

@@ -208,8 +208,7 @@ namespace SetUp.Windows
         }
 
         /// <summary>
-        /// Records no error code when the check fails, so GetLastError can still hold an older
-        /// message.
+        /// Records CountryNotReady when the check fails, as the other checks record theirs.
         /// </summary>
         public bool DoCountryCheck()
         {
@@ -217,6 +216,10 @@ namespace SetUp.Windows
             // The feature is available only in countries other than the ones this check tests for.
             _bCountryReady = !ProxyToQBCountryCheck.IsCountryCAUK();
              TraceMessage.Info("DoCountryCheck" + _bCountryReady.ToString());
+            if (!_bCountryReady)
+            {
+                IPPVisibilityManagerErrCodes.SetLastError(IPPVisibilityManagerErrCodes.ErrorId.CountryNotReady);
+            }
             return _bCountryReady;
         }
     }
