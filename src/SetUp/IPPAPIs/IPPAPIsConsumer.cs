@@ -608,7 +608,8 @@ namespace SetUp.IPPAPIs
         {
             // ParseQueryString splits on & and =, for example
             // "oauth_consumer_key=a&oauth_consumer_secret=b" gives key a and secret b; missing
-            // keys come back null and are rejected below.
+            // keys come back null and are rejected below, and the key is cleared so that the next
+            // call asks for a new pair.
             NameValueCollection kevVals = HttpUtility.ParseQueryString(createConsumerAPIResult);
             ConsumerKey = kevVals["oauth_consumer_key"];
             ConsumerKeySecret = kevVals["oauth_consumer_secret"];
@@ -616,6 +617,7 @@ namespace SetUp.IPPAPIs
             if (String.IsNullOrEmpty(ConsumerKey) || String.IsNullOrEmpty(ConsumerKeySecret))
             {
                 TraceMessage.Error("Unable to receive consumer key from AppToken, Error: " + createConsumerAPIResult);
+                ConsumerKey = String.Empty;
                 throw new InvalidResponseException(createConsumerAPIResult);
             }
         }

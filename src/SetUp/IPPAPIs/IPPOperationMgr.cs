@@ -297,7 +297,7 @@ namespace SetUp.IPPAPIs
 
         public static bool IsValidEmail(string strInput)
         {
-            return System.Text.RegularExpressions.Regex.IsMatch(strInput, @"^([\w-\.]+)@((\[[0-9]{1,3}\.[0-9]{1,3}\.[0-9]{1,3}\.)|(([\w-]+\.)+))([a-zA-Z]{2,4}|[0-9]{1,3})(\]?)$");
+            return System.Text.RegularExpressions.Regex.IsMatch(strInput, @"^([\w-\.]+)@((\[[0-9]{1,3}\.[0-9]{1,3}\.[0-9]{1,3}\.)|(([\w-]+\.)+))([a-zA-Z]{2,}|[0-9]{1,3})(\]?)$");
         }
         
         public static string GetSynUserName(string companyfile)

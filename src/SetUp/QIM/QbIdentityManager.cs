@@ -188,9 +188,8 @@ namespace SetUp.QIM
                 userInfo = rec.SecondaryUserInfo;
             }           
 
-            // A null AuthId also passes this test and is returned as null. Only an empty string
-            // leads to the IUS lookup.
-            if (null != userInfo && userInfo.AuthId != String.Empty)
+            // A null or empty AuthId leads to the IUS lookup.
+            if (null != userInfo && !String.IsNullOrEmpty(userInfo.AuthId))
             {
                 return userInfo.AuthId;
             }

@@ -338,7 +338,7 @@ namespace IPPLogin.Utils.Hydration
                     }
                     catch (Exception exc)
                     {
-                        exc.ToString();
+                        TraceMessage.Error(exc.ToString());
                         return null;
                     }
 
