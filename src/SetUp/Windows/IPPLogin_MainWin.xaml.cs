@@ -595,6 +595,8 @@ namespace SetUp.Windows
                     m_ProxyQB.TrackLoginSync(this.CURRENT_TRACKING_WINDOW + " : ESIIPPException");
                     bStatus = DisplaySkipRetryDialog(false);
                 }
+                else
+                    bStatus = m_bInternetDownRetryStatus;
             }
             catch (System.Exception ex)
             {
@@ -611,6 +613,8 @@ namespace SetUp.Windows
         }
 
         readonly string googleDNS = "www.google.com";
+        // What the internet-down dialog's retry gave, when IsInternetLive last found no connection.
+        private bool m_bInternetDownRetryStatus = false;
         public bool IsInternetLive()
         {
             bool result = false;
@@ -625,7 +629,7 @@ namespace SetUp.Windows
             {
                 m_ProxyQB.TrackLoginSync(this.CURRENT_TRACKING_WINDOW + " : ESIInternetDown");
                 // Calling the function with true  as the displayStatus message needs to be modified
-                DisplaySkipRetryDialog(true);
+                m_bInternetDownRetryStatus = DisplaySkipRetryDialog(true);
             }
             return result;
         }
@@ -1330,9 +1334,9 @@ namespace SetUp.Windows
             if (inputEmail == null || inputEmail.Length == 0)
                 return false;
 
-            string strRegex = @"^([a-zA-Z0-9._%+-s\-\.]+)@((\[[0-9]{1,3}" +
+            string strRegex = @"^([a-zA-Z0-9._%+\-\.]+)@((\[[0-9]{1,3}" +
                   @"\.[0-9]{1,3}\.[0-9]{1,3}\.)|(([a-zA-Z0-9\-]+\.)+))" +
-                  @"([a-zA-Z]{2,4}|[0-9]{1,3})(\]?)$";
+                  @"([a-zA-Z]{2,}|[0-9]{1,3})(\]?)$";
 
             Regex re = new Regex(strRegex);
             return re.IsMatch(inputEmail);

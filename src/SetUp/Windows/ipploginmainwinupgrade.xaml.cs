@@ -149,6 +149,8 @@ namespace SetUp.Windows
 
         Stopwatch stopwatch = new Stopwatch();
         string googleDNS = "www.google.com";
+        // What the internet-down dialog's retry gave, when IsInternetLive last found no connection.
+        private bool m_bInternetDownRetryStatus = false;
 
         #region User-control naviagation helpers
         enum IPPStates { IPP_NOT_CHECKED, IPP_READY, IPP_NOTREADY };
@@ -404,7 +406,7 @@ namespace SetUp.Windows
             {
                 ParentWindow.Title = "Finish Setup";
                 lbl_Title2.Content = "Almost done. Enter your email address to complete your setup.";
-                lbl_Title2.Visibility = Visibility.Hidden;
+                lbl_Title2.Visibility = Visibility.Visible;
             }
         }
 
@@ -472,7 +474,8 @@ namespace SetUp.Windows
                 m_ProxyQB.TrackLoginSync(CURRENT_TRACKING_WINDOW + " : ESIOptforSync");
                 bSuccess = mgrOps.CreateIPPCompany(QBInformation.GetCurrentCompanyName(), bSample: false);
                 //After all the conditions are met here, initiate the sync now.
-                mgrOps.StartSetupForCompanyFileAtNow();
+                if (bSuccess)
+                    mgrOps.StartSetupForCompanyFileAtNow();
             }
             else
             {
@@ -598,12 +601,14 @@ namespace SetUp.Windows
                 TraceMessage.Error("A Web exception thrown, Details: " + webExc.ToString());
                 // When the host name does not resolve, IsInternetLive shows its own internet-down
                 // dialog and returns false. No second dialog appears here, and the method reports
-                // failure.
+                // what that dialog's retry gave.
                 if (IsInternetLive())
                 {
                     m_ProxyQB.TrackLoginSync(CURRENT_TRACKING_WINDOW + " : ESIIPPException");
                     bSuccess = DisplaySkipRetryDialog(false);
                 }
+                else
+                    bSuccess = m_bInternetDownRetryStatus;
             }
             catch (Exception exc)
             {
@@ -634,7 +639,7 @@ namespace SetUp.Windows
             catch
             {
                 m_ProxyQB.TrackLoginSync(CURRENT_TRACKING_WINDOW + " : ESIInternetDown");
-                DisplaySkipRetryDialog(true);
+                m_bInternetDownRetryStatus = DisplaySkipRetryDialog(true);
             }
             return bResult;
 
@@ -827,7 +832,7 @@ namespace SetUp.Windows
                                     m_mode == Constants.IPPLOGIN_MODE.MODE_UPGRADE_NEWSTATE_NOIAM_NOSYNC ||
                                     m_mode == Constants.IPPLOGIN_MODE.MODE_UPGRADE_STATE_NOIAM_SYNCEXIST)
                         {
-                            ESIUtility.UpdateCompanyDataToCloudAsync(true, null, null, null);
+                            ESIUtility.UpdateCompanyDataToCloudAsync(true, null, null, IsNudgeUser ? "REMINDMENUDGEUSER" : null);
                         }
                         CloseMainWindow();
                     }
@@ -1549,9 +1554,9 @@ namespace SetUp.Windows
             {
                 return false;
             }
-            string strRegex = @"^([a-zA-Z0-9._%+-s\-\.]+)@((\[[0-9]{1,3}" +
+            string strRegex = @"^([a-zA-Z0-9._%+\-\.]+)@((\[[0-9]{1,3}" +
                   @"\.[0-9]{1,3}\.[0-9]{1,3}\.)|(([a-zA-Z0-9\-]+\.)+))" +
-                  @"([a-zA-Z]{2,4}|[0-9]{1,3})(\]?)$";
+                  @"([a-zA-Z]{2,}|[0-9]{1,3})(\]?)$";
             // The pattern is compiled on every call, which matters only if this ever runs in a
             // tight loop.
             Regex re = new Regex(strRegex);
