@@ -144,6 +144,21 @@ namespace SetUp.Utils
         }
 
         /// <summary>
+        /// Writes sData as a form-encoded body for any verb but GET, whose sData is in the URL.
+        /// </summary>
+        private static void WriteFormBody(HttpWebRequest webRequest, string sData)
+        {
+            if (webRequest.Method.ToUpperInvariant() != GET && sData.Length > 0)
+            {
+                webRequest.ContentType = "application/x-www-form-urlencoded";
+                using (var sw = new StreamWriter(webRequest.GetRequestStream()))
+                {
+                    sw.Write(sData);
+                }
+            }
+        }
+
+        /// <summary>
         /// OAuth 2 variant. It returns an empty string when the current user has no OAuth 2 header.
         /// sData goes as in SendWebRequest: a query string for GET, a form-encoded body otherwise.
         /// Errors propagate, and leave responseStatusCode as the caller passed it.
@@ -172,14 +187,7 @@ namespace SetUp.Utils
                 {
                     webRequest.Method = sMethod;
                     webRequest.Headers.Add(client.Headers);
-                    if (sMethod.ToUpperInvariant() != GET && sData.Length > 0)
-                    {
-                        webRequest.ContentType = "application/x-www-form-urlencoded";
-                        using (var sw = new StreamWriter(webRequest.GetRequestStream()))
-                        {
-                            sw.Write(sData);
-                        }
-                    }
+                    WriteFormBody(webRequest, sData);
                     using (var response = (HttpWebResponse)webRequest.GetResponse())
                     using (var responseStream = new StreamReader(response.GetResponseStream()))
                     {
@@ -219,14 +227,7 @@ namespace SetUp.Utils
                 // allows five minutes.
                 webRequest.Timeout = sRequestTimeOut;// For Primes call need to increase this Request Timeout attribute to more mins by passing sRequestTimeOut > default value.
                 webRequest.Headers.Add(hdrs);
-                if (sMethod.ToUpperInvariant() != GET && sData.Length > 0)
-                {
-                    webRequest.ContentType = "application/x-www-form-urlencoded";
-                    using (var sw = new StreamWriter(webRequest.GetRequestStream()))
-                    {
-                        sw.Write(sData);
-                    }
-                }
+                WriteFormBody(webRequest, sData);
                 using (var response = webRequest.GetResponse())
                 using (var responseStream = new StreamReader(response.GetResponseStream()))
                 {
