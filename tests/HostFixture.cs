@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using HostStubs;
 using SetUp.IPPAPIs;
 using SetUp.QIM;
@@ -14,11 +12,7 @@ public class ServicesFixture : IDisposable
 {
     public ServicesFixture()
     {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        Host = Services.ServiceHost.Start("http://127.0.0.1:" + port + "/");
+        Host = Services.ServiceHost.Start(FixedServer.FreeLocalUrl());
         Environment.SetEnvironmentVariable("SERVICES_URL", Host.BaseUrl);
     }
 

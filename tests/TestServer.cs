@@ -50,10 +50,7 @@ public sealed class FixedServer : IDisposable
     public FixedServer(Func<string, Reply> answer)
     {
         this.answer = answer;
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        Url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
-        probe.Stop();
+        Url = FreeLocalUrl();
         listener.Prefixes.Add(Url);
         listener.Start();
         new Thread(Listen) { IsBackground = true }.Start();
@@ -66,6 +63,16 @@ public sealed class FixedServer : IDisposable
     }
 
     public string Url { get; private set; }
+
+    /// <summary>An http://127.0.0.1 address on a port that is free now.</summary>
+    public static string FreeLocalUrl()
+    {
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        return "http://127.0.0.1:" + port + "/";
+    }
 
     public Hit[] Hits
     {
