@@ -610,9 +610,9 @@ namespace SetUp.IPPAPIs
             // "oauth_consumer_key=a&oauth_consumer_secret=b" gives key a and secret b; missing
             // keys come back null and are rejected below, and the key is cleared so that the next
             // call asks for a new pair.
-            NameValueCollection kevVals = HttpUtility.ParseQueryString(createConsumerAPIResult);
-            ConsumerKey = kevVals["oauth_consumer_key"];
-            ConsumerKeySecret = kevVals["oauth_consumer_secret"];
+            NameValueCollection keyValues = HttpUtility.ParseQueryString(createConsumerAPIResult);
+            ConsumerKey = keyValues["oauth_consumer_key"];
+            ConsumerKeySecret = keyValues["oauth_consumer_secret"];
 
             if (String.IsNullOrEmpty(ConsumerKey) || String.IsNullOrEmpty(ConsumerKeySecret))
             {

@@ -23,7 +23,7 @@ namespace SetUp.IPPAPIs
         #region Data Members
 
         private string ippRealmId = string.Empty;
-        private IPPAPIsConsumer ippAPIUsr = null;
+        private IPPAPIsConsumer ippAPIsConsumer = null;
         private bool canWeSkipThis = false;
         private static IPPOperationMgr ippInstance = null;
         private bool m_bIsStartSyncChecked = false;
@@ -33,9 +33,9 @@ namespace SetUp.IPPAPIs
 
         private IPPOperationMgr()
         {
-            ippAPIUsr = new IPPAPIsConsumer(DataSyncUtils.QBInformation.GetLicenseKey(), DataSyncUtils.QBInformation.GetProductId());
-            oAuthCrens = new OAuthCredentials();
-            cmpRspns = new CompanyResponse();
+            ippAPIsConsumer = new IPPAPIsConsumer(DataSyncUtils.QBInformation.GetLicenseKey(), DataSyncUtils.QBInformation.GetProductId());
+            oAuthCredentials = new OAuthCredentials();
+            companyResponse = new CompanyResponse();
         }
         #endregion
 
@@ -56,10 +56,10 @@ namespace SetUp.IPPAPIs
             }
         }
 
-        private OAuthCredentials oAuthCrens = null;
+        private OAuthCredentials oAuthCredentials = null;
         public OAuthCredentials GetoAuthCredentials()
         {
-            return oAuthCrens; 
+            return oAuthCredentials; 
         }
         /// <summary>
         /// Loads stored tokens only when the current ones are incomplete, so tokens from a fresh
@@ -67,17 +67,17 @@ namespace SetUp.IPPAPIs
         /// </summary>
         public void SetoAuthCredentials()
         {
-            if (oAuthCrens == null || oAuthCrens.AccessKey == null || oAuthCrens.AccessKeySecret == null)
+            if (oAuthCredentials == null || oAuthCredentials.AccessKey == null || oAuthCredentials.AccessKeySecret == null)
             {
-                oAuthCrens = QBIdentityManager.Instance.GetOauthTokens();
-                ippAPIUsr.OAuthTokens = oAuthCrens;
+                oAuthCredentials = QBIdentityManager.Instance.GetOauthTokens();
+                ippAPIsConsumer.OAuthTokens = oAuthCredentials;
             }
         }
 
-        private CompanyResponse cmpRspns = null;
+        private CompanyResponse companyResponse = null;
         public CompanyResponse GetCompResponse()
         {
-            return cmpRspns; 
+            return companyResponse; 
         }
 
         public bool IsStartSyncChecked 
@@ -100,8 +100,8 @@ namespace SetUp.IPPAPIs
         {
             bool bRet = true;
             //Get the access tokens with the user/pass
-            oAuthCrens = QBIdentityManager.Instance.LoginAs(userID, password);
-            ippAPIUsr.OAuthTokens = oAuthCrens;
+            oAuthCredentials = QBIdentityManager.Instance.LoginAs(userID, password);
+            ippAPIsConsumer.OAuthTokens = oAuthCredentials;
 
             return bRet;
         }
@@ -127,14 +127,14 @@ namespace SetUp.IPPAPIs
                 UserId = creds.Email,
                 AuthId = creds.AuthId
             };
-            oAuthCrens = newcreds;
+            oAuthCredentials = newcreds;
             // Which save path runs depends on how the login was reached; both receive the same
             // user info and tokens.
             if (ROAHelper.Utils.TokenAndUserInfoMngt.IsSaveToDBFromLoginOffFromDCE())
                 QBIdentityManager.Instance.SaveOAuth(userinfo, newcreds);
             else
                 QBIdentityManager.Instance.SaveOAuthDetails(userinfo, newcreds);
-            ippAPIUsr.OAuthTokens = oAuthCrens;
+            ippAPIsConsumer.OAuthTokens = oAuthCredentials;
             return true;
         }
 
@@ -146,15 +146,15 @@ namespace SetUp.IPPAPIs
         {
             IsStartSyncChecked = false;
             IppRealmId = string.Empty;
-            cmpRspns = new CompanyResponse();
+            companyResponse = new CompanyResponse();
         }
 
         public bool CreateIPPAccount(RegisterIPPAccountRequest newUserReq)
         {
             bool bRet = true;
             //Create Intuit account and get access tokens
-            oAuthCrens = QBIdentityManager.Instance.CreateIPPAccount(newUserReq);
-            ippAPIUsr.OAuthTokens = oAuthCrens;
+            oAuthCredentials = QBIdentityManager.Instance.CreateIPPAccount(newUserReq);
+            ippAPIsConsumer.OAuthTokens = oAuthCredentials;
             return bRet;
         }
 
@@ -165,12 +165,12 @@ namespace SetUp.IPPAPIs
 
         public bool PingIPPHealth()
         {
-            return ippAPIUsr.PingIPP();
+            return ippAPIsConsumer.PingIPP();
         }
 
         public bool CheckUsrExists(string userID)
         {
-            return ippAPIUsr.DoesUserExists(userID);
+            return ippAPIsConsumer.DoesUserExists(userID);
         }
         /// <summary>
         /// Does nothing unless the user chose to start sync; the realm passed is whatever
@@ -228,7 +228,7 @@ namespace SetUp.IPPAPIs
             QBIdentityManager.Instance.CancelCompanyFileSetup();
             // Dropping the credentials makes the next SetoAuthCredentials reload the stored
             // tokens.
-            oAuthCrens = null;
+            oAuthCredentials = null;
         }
         #region IPP Company Operation Members
         /// <summary>
@@ -245,21 +245,21 @@ namespace SetUp.IPPAPIs
                 CompanyRequest companyReq = new CompanyRequest();
                 companyReq.CompanyName = strCompanyFile;
                 companyReq.IsSample = bSample;
-                cmpRspns = ippAPIUsr.CreateCompany(companyReq);
+                companyResponse = ippAPIsConsumer.CreateCompany(companyReq);
 
                 // For the transaction sets up resulting in company technical set up failures - while both
                 // entitlement and Account setup succeed - this will hold back the setup until done.
-                DataSyncUtils.QBInformation.SetRealmToBeUsedForSetup(cmpRspns.RealmId);
+                DataSyncUtils.QBInformation.SetRealmToBeUsedForSetup(companyResponse.RealmId);
             }
             else
             {
                 TraceMessage.Info("Found a RealmToBeUsedForSetup in cf_sysinfo, re-using: " + strExistingRealmToBeUsed);
                 // The cached response is replaced by one holding only the saved realm id; its
                 // other fields go back to defaults.
-                if (String.IsNullOrEmpty(cmpRspns.RealmId) || cmpRspns.RealmId != strExistingRealmToBeUsed)
+                if (String.IsNullOrEmpty(companyResponse.RealmId) || companyResponse.RealmId != strExistingRealmToBeUsed)
                 {
                     TraceMessage.Info(String.Format("RelamToBeUsedForSetup={0} is not same as current company response realm", strExistingRealmToBeUsed));
-                    cmpRspns = new CompanyResponse()
+                    companyResponse = new CompanyResponse()
                     {
                         RealmId = strExistingRealmToBeUsed
                     };
@@ -268,9 +268,9 @@ namespace SetUp.IPPAPIs
             
             // Always returns true; callers must read IppRealmId, which is empty when no realm was
             // obtained.
-            if (!String.IsNullOrEmpty(cmpRspns.RealmId))
+            if (!String.IsNullOrEmpty(companyResponse.RealmId))
             {
-                IppRealmId = cmpRspns.RealmId;
+                IppRealmId = companyResponse.RealmId;
                 return bRet;
             }
             

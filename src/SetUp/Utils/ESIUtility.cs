@@ -129,10 +129,10 @@ namespace SetUp.Utils
 
                 if (config.oauth != null)
                 {
-                    System.ComponentModel.BackgroundWorker trafficWorker = new System.ComponentModel.BackgroundWorker();
-                    trafficWorker.DoWork += new System.ComponentModel.DoWorkEventHandler(CheckStatusForSecondaryCACI);
-                    trafficWorker.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(ShowMessageForSecondaryCACI);
-                    trafficWorker.RunWorkerAsync(realmID);
+                    System.ComponentModel.BackgroundWorker backgroundWorker = new System.ComponentModel.BackgroundWorker();
+                    backgroundWorker.DoWork += new System.ComponentModel.DoWorkEventHandler(CheckStatusForSecondaryCACI);
+                    backgroundWorker.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(ShowMessageForSecondaryCACI);
+                    backgroundWorker.RunWorkerAsync(realmID);
                 }
             }
             catch (Exception ex)
@@ -342,8 +342,8 @@ namespace SetUp.Utils
         {
             // Plain Replace rather than string.Format, and the ID is inserted unescaped. For
             // example, "abc" gives hapid=abc&action=show...
-            string PunchFormat = "qbw:qbhelp?hapid={0}&action=show&scope=topicAndContext&mode=default";
-            string modified = PunchFormat.Replace("{0}", strHAPID);
+            string helpCommandFormat = "qbw:qbhelp?hapid={0}&action=show&scope=topicAndContext&mode=default";
+            string modified = helpCommandFormat.Replace("{0}", strHAPID);
             return modified;
         }
 
@@ -482,14 +482,14 @@ namespace SetUp.Utils
                     {
                         ROAHelper.Utils.RealmUserExecutionStatus isUserMMAStatus = ROAHelper.Utils.RealmUserExecutionStatus.NotConfiguredSuccessfully;
                         bool isUserMMAOfRealm = FEATURESBRIDGE.IsUserMMAAndSuperAdminOfInputRealm(ref isUserMMAStatus, pmtRealm);
-                        bool status1 = FEATURESBRIDGE.checkIfCoreOrPayrollGrantExits(pmtRealm);
-                        if (isUserMMAOfRealm && !status1)
+                        bool coreOrPayrollGrantExists = FEATURESBRIDGE.checkIfCoreOrPayrollGrantExits(pmtRealm);
+                        if (isUserMMAOfRealm && !coreOrPayrollGrantExists)
                         {
                             TraceMessage.Info(string.Format("Payments Realm can be reused"));
                             ProxyToQB.TrackOIIRealmMergeEvent("checkifPaymentsRealmCanbeReused", "TRUE");
                             return true;
                         }
-                        telemetryStr = string.Format("Feature=OIIRealmMerge, isAdminUser={0}, IsUserMMAOfRealm={1}, checkIfCoreOrPayrollGrantExits={2}", isAdminUser.ToString(), isUserMMAOfRealm.ToString(), status1.ToString());
+                        telemetryStr = string.Format("Feature=OIIRealmMerge, isAdminUser={0}, IsUserMMAOfRealm={1}, checkIfCoreOrPayrollGrantExits={2}", isAdminUser.ToString(), isUserMMAOfRealm.ToString(), coreOrPayrollGrantExists.ToString());
                     }
                     else
                     {
@@ -646,7 +646,7 @@ namespace SetUp.Utils
             
             bool status = false;
             string realmID = string.Empty;
-            string tbucleanupStatus = string.Empty;
+            string realmCleanUpStatus = string.Empty;
 
             bool isUpgradepathForCore = false;
             // Reuse is checked only when realm merge is enabled and the file already has a realm
@@ -656,8 +656,8 @@ namespace SetUp.Utils
             {
                 status = checkifPaymentsRealmCanbeReused(coreRealmID);
             }
-            FEATURESBRIDGE.ReadUserDBPreferences("OII_REALM_CLEANUP_STATE", ref tbucleanupStatus);
-            if (tbucleanupStatus.CompareTo("1") == 0)
+            FEATURESBRIDGE.ReadUserDBPreferences("OII_REALM_CLEANUP_STATE", ref realmCleanUpStatus);
+            if (realmCleanUpStatus.CompareTo("1") == 0)
             {
                 bool canRealmBeReUsed = false;
                 checkIfLegacyRealmCanBeReUsed(ref canRealmBeReUsed, ref realmID);
@@ -725,10 +725,10 @@ namespace SetUp.Utils
                     // An explicit source overrides the COMPANYFILECREATE default set above.
                     config.srcforOIISignIn = OIISignInSrc;
                 }
-                System.ComponentModel.BackgroundWorker trafficWorker = new System.ComponentModel.BackgroundWorker();
-                trafficWorker.DoWork += new System.ComponentModel.DoWorkEventHandler(UpdateCompanyDataToCloudInternal);
-                trafficWorker.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(updateCompanyFile);
-                trafficWorker.RunWorkerAsync(config);
+                System.ComponentModel.BackgroundWorker backgroundWorker = new System.ComponentModel.BackgroundWorker();
+                backgroundWorker.DoWork += new System.ComponentModel.DoWorkEventHandler(UpdateCompanyDataToCloudInternal);
+                backgroundWorker.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(updateCompanyFile);
+                backgroundWorker.RunWorkerAsync(config);
             }
             catch (Exception e)
             {
@@ -814,10 +814,10 @@ namespace SetUp.Utils
                     config.iusClass.setOAuth2Headers(webHeaderCollection);
                     bool isAdminUser = FEATURESBRIDGE.IsAdminUser();
                     
-                    string IsSameCoreUserNameAsIPP = ManagedConfigEngine.ConfigEngine.Instance.GetValue("CompanyfileCreate", "NonAdminCanCreateRealm");
+                    string nonAdminCanCreateRealm = ManagedConfigEngine.ConfigEngine.Instance.GetValue("CompanyfileCreate", "NonAdminCanCreateRealm");
                     // When this config value is "1", non-admins are treated as admins for realm
                     // creation.
-                    if (IsSameCoreUserNameAsIPP != null && IsSameCoreUserNameAsIPP.CompareTo("1") == 0)
+                    if (nonAdminCanCreateRealm != null && nonAdminCanCreateRealm.CompareTo("1") == 0)
                     {
                         isAdminUser = true;
                     }

@@ -96,12 +96,12 @@ namespace SetUp.Utils
         {
             // Non-numeric input throws. Zero or negative gives an empty string, so "Never" (0) and
             // "Sign In Later" (-1) get no date.
-            int numbdays = Int32.Parse(frequencyDays);
+            int numberOfDays = Int32.Parse(frequencyDays);
             string futureDateString = "";
-            if (numbdays > 0)
+            if (numberOfDays > 0)
             {
                 var d = DateTime.Today;
-                d = d.AddDays(numbdays);
+                d = d.AddDays(numberOfDays);
                 // In a custom format, "/" becomes the current culture's date separator.
                 futureDateString = d.ToString("MM/dd/yyyy");
             }

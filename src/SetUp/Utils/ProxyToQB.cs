@@ -378,23 +378,23 @@ namespace SetUp.Utils
             // Path.GetFileName returns an empty string for an empty path and null for a null path.
             // With an empty path, this method returns an empty string. With a null path, the
             // EndsWith call below throws, because nothing here catches it.
-            string filePath = System.IO.Path.GetFileName(this.GetCompanyFilePath());
+            string fileName = System.IO.Path.GetFileName(this.GetCompanyFilePath());
             string fileNameWithoutExtension = "";
 
             // "Remove" .qbw (result is "fileName")
             string extension = ".qbw";
             // The check ignores case, so "Acme.QBW" and "acme.qbw" both become "Acme" and "acme".
             // A name with no such suffix is returned unchanged.
-            if (filePath.EndsWith(extension, StringComparison.OrdinalIgnoreCase)
+            if (fileName.EndsWith(extension, StringComparison.OrdinalIgnoreCase)
             )
             {
                 // For example, "Books.qbw" has length 9. Subtracting 4 leaves Substring(0, 5),
                 // which gives "Books".
-                fileNameWithoutExtension = filePath.Substring(0, filePath.Length - extension.Length);
+                fileNameWithoutExtension = fileName.Substring(0, fileName.Length - extension.Length);
             }
             else
             {
-                fileNameWithoutExtension = filePath;
+                fileNameWithoutExtension = fileName;
             }
 
             return fileNameWithoutExtension;
@@ -958,10 +958,10 @@ namespace SetUp.Utils
         {
             // This key names the fact that the bridge resets to an empty string. Changing it would
             // clear a different fact.
-            string KID = "OII_REALMRECLAIMDATE";
+            string factKey = "OII_REALMRECLAIMDATE";
             try
             {
-                FEATURESBRIDGE.UpdateCFFactToEmpty(KID);
+                FEATURESBRIDGE.UpdateCFFactToEmpty(factKey);
             }
             catch (Exception ex)
             {

@@ -15,15 +15,15 @@ namespace IPPLogin.Utils.IDSBridge
         /// <summary>
         /// Returns Unused when no OAuth credentials are available, OK only when the GET succeeds,
         /// and otherwise the status the request processor reported. If an exception is thrown, the
-        /// last status set is returned (Unauthorized when none was), and webResponce keeps
+        /// last status set is returned (Unauthorized when none was), and webResponse keeps
         /// whatever it held at that point.
         /// </summary>
-        public static HttpStatusCode GetWebResponse (string targetURL,out string webResponce)
+        public static HttpStatusCode GetWebResponse (string targetURL,out string webResponse)
         {
             string xoauth_opaque_token = "xoauth_opaque_token";
             string xoauth_license_number = "xoauth_license_number";
             HttpStatusCode retVal = HttpStatusCode.Unauthorized;
-            webResponce = string.Empty;
+            webResponse = string.Empty;
             try
             {
                 OAuthBase oAuth = new OAuthBase();
@@ -47,7 +47,7 @@ namespace IPPLogin.Utils.IDSBridge
                 // The processor updates this status by ref. It starts as Unauthorized so that a
                 // call which never sets it still does not look like success.
                 retVal = HttpStatusCode.Unauthorized;
-                webResponce = requestProcessor.SendWebRequest(targetURL, "GET", string.Empty, additionalHttpHeaders, ref retVal);
+                webResponse = requestProcessor.SendWebRequest(targetURL, "GET", string.Empty, additionalHttpHeaders, ref retVal);
                 if (retVal != HttpStatusCode.OK)
                 {
                     TraceMessage.Error("IDSRequestResponse::GetWebResponse - HTTP get request failed. ERROR CODE: " + retVal.ToString());
@@ -58,7 +58,7 @@ namespace IPPLogin.Utils.IDSBridge
                 TraceMessage.Error("IDSRequestResponse::GetWebResponse - " + ex.ToString());
             }
 
-            TraceMessage.Info("IDSRequestResponse::GetWebResponse - Response from IDS = " + webResponce);
+            TraceMessage.Info("IDSRequestResponse::GetWebResponse - Response from IDS = " + webResponse);
             return retVal;
         }
 
