@@ -30,12 +30,12 @@ namespace SetUp.Windows
         /// After at least this many attempts the two-strike error canvas is shown, which adds the
         /// skip option. Each Continue press that needs a login attempt adds 1 before it dispatches.
         /// </summary>
-        private const int RETRYTHERSHOLD = 2;
+        private const int RETRYTHRESHOLD = 2;
 
 #pragma warning disable CS0618
         private SetUp.Utils.Constants.IPPLOGIN_MODE m_mode = SetUp.Utils.Constants.IPPLOGIN_MODE.MODE_NEW_COMPANY;
 #pragma warning restore CS0618
-        private bool m_bLoginStaus = false;
+        private bool m_bLoginStatus = false;
         /// <summary>
         /// Static, so the wrong-password count is shared by every instance of this control in the
         /// process. It is reset when the user check runs and on a successful login.
@@ -44,7 +44,7 @@ namespace SetUp.Windows
 
         SetUp.IPPAPIs.IPPOperationMgr mgrOps = SetUp.IPPAPIs.IPPOperationMgr.IPPinstance;
 
-        private UserFactor _mUUserState = UserFactor.USR_UKNOWN;
+        private UserFactor m_UserState = UserFactor.USR_UKNOWN;
         /// <summary>
         /// Set true by any email or password edit and cleared after a Continue pass. While it is
         /// false and LoginStatus is true, Continue navigates without signing in again.
@@ -52,7 +52,7 @@ namespace SetUp.Windows
         private bool m_bFrameDirty = true;     
 
         private bool m_IsNewUser = false;
-        private IPPStates m_bIPPCurState = IPPStates.IPP_NOT_CHECKED;
+        private IPPStates m_IPPCurState = IPPStates.IPP_NOT_CHECKED;
         public static bool OIINonAdminSkip = false;
         private bool _IsSetUpFileForOthersFlow = false;
 
@@ -136,14 +136,14 @@ namespace SetUp.Windows
         {
             get
             {
-                return m_bLoginStaus;
+                return m_bLoginStatus;
             }
             set
             {
-                m_bLoginStaus = value;
+                m_bLoginStatus = value;
                 // A successful login clears the retry count. Setting LoginStatus to false leaves
                 // the count unchanged.
-                if (m_bLoginStaus)
+                if (m_bLoginStatus)
                 {
                     UpdateRetryCount(true);
                 }
@@ -154,12 +154,12 @@ namespace SetUp.Windows
         {
             get
             {
-                return _mUUserState;
+                return m_UserState;
             }
 
             set
             {
-                _mUUserState = value;
+                m_UserState = value;
             }
         }
 
@@ -180,12 +180,12 @@ namespace SetUp.Windows
         {
             get
             {
-                return m_bIPPCurState;
+                return m_IPPCurState;
             }
 
             set
             {
-                m_bIPPCurState = value;
+                m_IPPCurState = value;
             }
         }
 
@@ -210,7 +210,7 @@ namespace SetUp.Windows
         private void UpdateRetryCount(bool bToZero)
         {
             // true resets the count to 0. false adds one; the count has no upper limit, but the
-            // checks only compare it against 1 and RETRYTHERSHOLD.
+            // checks only compare it against 1 and RETRYTHRESHOLD.
             m_nRetryCount = bToZero ? 0 : m_nRetryCount + 1;
         }
         #endregion 
@@ -267,7 +267,7 @@ namespace SetUp.Windows
 
         private void SetDefaultView()
         {
-            ManageControllVisibility(VisibilityF.SET_USR_UNKNOWN);
+            ManageControlVisibility(VisibilityF.SET_USR_UNKNOWN);
             // The login is cancelled before the email is cleared. Clearing the text raises
             // TextChanged, which resets the fields again.
             mgrOps.CancelLogin();
@@ -295,9 +295,9 @@ namespace SetUp.Windows
                     {
                         try
                         {
-                            SetUp.Utils.Helper mHelperObj = new SetUp.Utils.Helper();
+                            SetUp.Utils.Helper helper = new SetUp.Utils.Helper();
 
-                            if (mHelperObj.GetIsUserSkipCntEnabled())
+                            if (helper.GetIsUserSkipCntEnabled())
                             {
                                 /*
                                  * Bug: 260419
@@ -320,7 +320,7 @@ namespace SetUp.Windows
                                     * To display dropdown predominantly, ECF parameter should be set as 1
                                     * User will have the flexibility to chose remind me to login option after work product creation because there will not be any service limitations like trial, pro, advanced trial etc.
                                     */
-                                    objData = mHelperObj.GetListOfDropDown("");
+                                    objData = helper.GetListOfDropDown("");
 
                                     cmbbox_RemindMeToLogin.ItemsSource = objData;
                                     cmbbox_RemindMeToLogin.DisplayMemberPath = "ValueString";
@@ -347,7 +347,7 @@ namespace SetUp.Windows
                                      * Changes for Darkside
                                      * Delay the activation of IPP for this much time (in days)
                                     */
-                                    objData = mHelperObj.GetDefaultList();
+                                    objData = helper.GetDefaultList();
 
                                     cmbbox_RemindMeToLogin.ItemsSource = objData;
                                     cmbbox_RemindMeToLogin.DisplayMemberPath = "ValueString";
@@ -566,7 +566,7 @@ namespace SetUp.Windows
                 // Every other service error shows a message box and is tracked.
                 if (ipEx.errorCode == SetUp.IPPCommonTypes.IPPErrorCodes.invalid_login)
                 {
-                    ManageControllVisibility(VisibilityF.SET_PWD_ERR);
+                    ManageControlVisibility(VisibilityF.SET_PWD_ERR);
                 }
                 else
                 {
@@ -723,7 +723,7 @@ namespace SetUp.Windows
 
                     if (DispatchProcessing())
                     {
-                        ManageControllVisibility(VisibilityF.SET_USR_LOGGEDIN);
+                        ManageControlVisibility(VisibilityF.SET_USR_LOGGEDIN);
                         // After registration, the new password is copied into the existing-user
                         // box so that the next pass logs in with it.
                         pwd_extUsrPwd.Password = (UserFactor.USR_NEW == UserState) ? pwd_NewPwd.Password : pwd_extUsrPwd.Password;
@@ -780,7 +780,7 @@ namespace SetUp.Windows
              * Bug 390211: If user click on another page,
              * handle only the forgot password page. Page is decided by the 4.1.2 WF document
              */
-            SendToBrowers(Intuit.IntuitSyncManager.SyncServicesConfig.EnvConfig.Current[Intuit.IntuitSyncManager.SyncServicesConfig.SyncService.IPP_FRGT_PWD_PSTLGN_DEEPLINK_URL].ToString());
+            SendToBrowser(Intuit.IntuitSyncManager.SyncServicesConfig.EnvConfig.Current[Intuit.IntuitSyncManager.SyncServicesConfig.SyncService.IPP_FRGT_PWD_PSTLGN_DEEPLINK_URL].ToString());
 
             // Tracked as a reset when a login has already failed at least once since the user
             // check, and as a plain forgot-password link otherwise.
@@ -792,7 +792,7 @@ namespace SetUp.Windows
             {
                 m_ProxyQB.TrackLoginSync(this.CURRENT_TRACKING_WINDOW + " : ESIForgotPasswordLink");
             }
-            ManageControllVisibility(VisibilityF.FORGET_PWD_CLK);
+            ManageControlVisibility(VisibilityF.FORGET_PWD_CLK);
         }
         private void Label_SkipScreen(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
@@ -801,7 +801,7 @@ namespace SetUp.Windows
             MovetoNextScreen();
         }
 
-        private void SendToBrowers(string navigateUri)
+        private void SendToBrowser(string navigateUri)
         {
             try
             {
@@ -824,7 +824,7 @@ namespace SetUp.Windows
              * Every change in email might not lead to this click.
             */
             UserState = UserFactor.USR_UKNOWN;
-            ManageControllVisibility(VisibilityF.CLEAR_INVALID_EMAIL_ENTERED_STATE);
+            ManageControlVisibility(VisibilityF.CLEAR_INVALID_EMAIL_ENTERED_STATE);
             DispatchProcessing();
             // Focus goes to the invalid-email text so that screen readers announce it.
             if (label_Invalid_EmailId.Visibility == Visibility.Visible)
@@ -869,7 +869,7 @@ namespace SetUp.Windows
             if (!bStatus && !isEmail(txt_LoginEmail.Text))
             {
                 ManagedCommon.Utils.Tracing.TraceMessage.Info("User entered an invalid e-mail id.");
-                ManageControllVisibility(VisibilityF.INVALID_EMAIL_ENTERED);
+                ManageControlVisibility(VisibilityF.INVALID_EMAIL_ENTERED);
                 this.Cursor = System.Windows.Input.Cursors.Arrow;
                 return bStatus;
             }
@@ -877,11 +877,11 @@ namespace SetUp.Windows
             UserState = bStatus ? UserFactor.USR_EXIST : UserFactor.USR_NEW;
             if (bStatus)
             {
-                ManageControllVisibility(VisibilityF.SET_EXISTINGUSR_VIS);
+                ManageControlVisibility(VisibilityF.SET_EXISTINGUSR_VIS);
             }
             else
             {
-                ManageControllVisibility(VisibilityF.SET_NEWUSR_VIS);
+                ManageControlVisibility(VisibilityF.SET_NEWUSR_VIS);
             }
             this.Cursor = System.Windows.Input.Cursors.Arrow;
             return bStatus;
@@ -906,11 +906,11 @@ namespace SetUp.Windows
         {
             if (txt_FirstName.Text != "")
             {
-                ManageControllVisibility(VisibilityF.NEWU_REDY_TO_CONTINUE);
+                ManageControlVisibility(VisibilityF.NEWU_REDY_TO_CONTINUE);
             }
             else
             {
-                ManageControllVisibility(VisibilityF.NEWU_DO_NOT_CONTINUE);
+                ManageControlVisibility(VisibilityF.NEWU_DO_NOT_CONTINUE);
             }
         }
 
@@ -918,11 +918,11 @@ namespace SetUp.Windows
         {
             if (txt_LastName.Text != "")
             {
-                ManageControllVisibility(VisibilityF.NEWU_REDY_TO_CONTINUE);
+                ManageControlVisibility(VisibilityF.NEWU_REDY_TO_CONTINUE);
             }
             else
             {
-                ManageControllVisibility(VisibilityF.NEWU_DO_NOT_CONTINUE);
+                ManageControlVisibility(VisibilityF.NEWU_DO_NOT_CONTINUE);
             }
 
         }
@@ -953,11 +953,11 @@ namespace SetUp.Windows
         {
             if (pwd_extUsrPwd.Password != "")
             {
-                ManageControllVisibility(VisibilityF.EXT_PWD_READY);
+                ManageControlVisibility(VisibilityF.EXT_PWD_READY);
             }
             else
             {
-                ManageControllVisibility(VisibilityF.EXT_PWD_NOTREADY);
+                ManageControlVisibility(VisibilityF.EXT_PWD_NOTREADY);
             }
             m_bFrameDirty = true; //For password change condition
         }
@@ -986,7 +986,7 @@ namespace SetUp.Windows
             CLEAR_INVALID_EMAIL_ENTERED_STATE = INVALID_EMAIL_ENTERED + 1
         }
 
-        private void ManageControllVisibility(VisibilityF eVis)
+        private void ManageControlVisibility(VisibilityF eVis)
         {
             switch (eVis)
             {
@@ -1138,7 +1138,7 @@ namespace SetUp.Windows
                         lbl_errorWrongRules.Visibility = Visibility.Hidden;
                         borderPwd.Visibility = Visibility.Hidden;
                         ManageForgetPasswordControls(false);
-                        ManagePasswordErrorControlrs(false);
+                        ManagePasswordErrorControls(false);
                         ManagedCommon.Utils.Tracing.TraceMessage.Info("SET_USR_LOGGEDIN");
                         break;
                     }
@@ -1153,13 +1153,13 @@ namespace SetUp.Windows
                         lbl_errorNewPwdNoMatch.Visibility = Visibility.Hidden;
                         lbl_errorWrongRules.Visibility = Visibility.Hidden;
                         ManageForgetPasswordControls(false);
-                        ManagePasswordErrorControlrs(false);
+                        ManagePasswordErrorControls(false);
                         ManagedCommon.Utils.Tracing.TraceMessage.Info("SET_EXISTINGUSR_VIS");
                         break;
                     }
                 case VisibilityF.SET_PWD_ERR:
                     {
-                        ManagePasswordErrorControlrs(true);
+                        ManagePasswordErrorControls(true);
                         m_ProxyQB.TrackLoginSync(this.CURRENT_TRACKING_WINDOW + ":WRONGPASSWORDENTERED");
                         lbl_forgetPwd.Visibility = Visibility.Hidden;
                         break;
@@ -1210,7 +1210,7 @@ namespace SetUp.Windows
                 // priority.
                 if (((pwd_NewConfirm.Password.Length != 0) && (pwd_NewConfirm.Password.Length < IPPLogin.MINPASSWORDLEN)) || ((pwd_NewPwd.Password.Length != 0) && (pwd_NewPwd.Password.Length < IPPLogin.MINPASSWORDLEN)))
                 {
-                    ManageControllVisibility(VisibilityF.NEW_PWD_WRONGRULE);
+                    ManageControlVisibility(VisibilityF.NEW_PWD_WRONGRULE);
                     bIfBothPasswordMatchEmpty = true; //Passwords are not empty
                 }
             }
@@ -1235,13 +1235,13 @@ namespace SetUp.Windows
                 cnvs_ErrForget.Visibility = Visibility.Hidden;
             }
         }
-        private void ManagePasswordErrorControlrs(bool bShow)
+        private void ManagePasswordErrorControls(bool bShow)
         {
             if (bShow)
             {
                 // The retry count is the total of all attempts since the last reset. At 2 or more
                 // the two-strike canvas with the skip link replaces the single error.
-                if (GetRetryCount() >= IPPLogin.RETRYTHERSHOLD)
+                if (GetRetryCount() >= IPPLogin.RETRYTHRESHOLD)
                 {
                     cnvs_Err2PwdWrong.Visibility = Visibility.Visible;
                     cnvs_ErrPwdWrong.Visibility = Visibility.Hidden;
@@ -1311,7 +1311,7 @@ namespace SetUp.Windows
             m_ProxyQB.TrackFormObjEvent(SetUp.Utils.Constants.TrackingCode.QuickBooksSetupHelpLinkClick);
             string uri = string.Empty;
             ManagedCommon.Utils.QBURLBundleProxy.GetHelpUrl("article000696", ref uri, "");
-            this.SendToBrowers(uri);
+            this.SendToBrowser(uri);
             ManagedCommon.Utils.Tracing.TraceMessage.Info("Contact link clicked : ");
             if (e != null)
             {
@@ -1345,10 +1345,10 @@ namespace SetUp.Windows
         private void txt_LoginEmail_TxtChanged(object sender, EventArgs e)
         {
             //Remove the error message if any - will be triggered only by user.
-            ManageControllVisibility(VisibilityF.CLEAR_INVALID_EMAIL_ENTERED_STATE);
+            ManageControlVisibility(VisibilityF.CLEAR_INVALID_EMAIL_ENTERED_STATE);
             // Any email edit, including a programmatic one, clears the password and name fields
             // and hides both panels. Set the email before filling the other fields.
-            ManageControllVisibility(VisibilityF.SET_USR_UNKNOWN);
+            ManageControlVisibility(VisibilityF.SET_USR_UNKNOWN);
 
             // Editing the email ends a session that already succeeded, so a stale account cannot
             // be carried forward.
@@ -1366,17 +1366,17 @@ namespace SetUp.Windows
                 if (pwd_NewConfirm.Password != pwd_NewPwd.Password)
                 {
                     if (bShowError)
-                        ManageControllVisibility(VisibilityF.NEW_PWD_NOTMATCH);
+                        ManageControlVisibility(VisibilityF.NEW_PWD_NOTMATCH);
                 }
                 else
                 {
-                    ManageControllVisibility(VisibilityF.NEW_PWD_MATCH);
+                    ManageControlVisibility(VisibilityF.NEW_PWD_MATCH);
                     // Matching passwords still need a valid length before continuing. For example,
                     // two matching 5-character passwords give NEWU_DO_NOT_CONTINUE, and with it
                     // the rules error.
                     if (pwd_NewConfirm.Password.Length >= IPPLogin.MINPASSWORDLEN && pwd_NewConfirm.Password.Length <= IPPLogin.MAXPASSWORDLEN)
                     {
-                        ManageControllVisibility(VisibilityF.NEWU_REDY_TO_CONTINUE);
+                        ManageControlVisibility(VisibilityF.NEWU_REDY_TO_CONTINUE);
                     }
                     else
                     {
@@ -1386,7 +1386,7 @@ namespace SetUp.Windows
                         where we should not allow user to go thru' - 
                         See 4.1.2 WF : ID NS0101 [7] & [8]
                         */
-                        ManageControllVisibility(VisibilityF.NEWU_DO_NOT_CONTINUE);
+                        ManageControlVisibility(VisibilityF.NEWU_DO_NOT_CONTINUE);
                     }
                 }
             }
@@ -1396,7 +1396,7 @@ namespace SetUp.Windows
                  * In this case, we need to hide the error messages - 
                  * this messages are highlighted when they lost their focus.
                  */
-                ManageControllVisibility(VisibilityF.NEW_PWD_MATCH);
+                ManageControlVisibility(VisibilityF.NEW_PWD_MATCH);
             }
 
             ManageConfirmPwdTextChange();
@@ -1432,11 +1432,11 @@ namespace SetUp.Windows
         {
             if (pwd_NewConfirm.Password.Length >= IPPLogin.MINPASSWORDLEN && pwd_NewConfirm.Password.Length <= IPPLogin.MAXPASSWORDLEN)
             {
-                ManageControllVisibility(VisibilityF.CONF_PWD_READY);
+                ManageControlVisibility(VisibilityF.CONF_PWD_READY);
             }
             else
             {
-                ManageControllVisibility(VisibilityF.CONF_PWD_NOTREADY);
+                ManageControlVisibility(VisibilityF.CONF_PWD_NOTREADY);
             }
         }
 
@@ -1444,11 +1444,11 @@ namespace SetUp.Windows
         {
             if (pwd_NewPwd.Password.Length >= IPPLogin.MINPASSWORDLEN && pwd_NewPwd.Password.Length <= IPPLogin.MAXPASSWORDLEN)
             {
-                ManageControllVisibility(VisibilityF.NEW_PWD_READY);
+                ManageControlVisibility(VisibilityF.NEW_PWD_READY);
             }
             else
             {
-                ManageControllVisibility(VisibilityF.NEW_PWD_NOTREADY);
+                ManageControlVisibility(VisibilityF.NEW_PWD_NOTREADY);
             }
         }
 
@@ -1663,10 +1663,10 @@ namespace SetUp.Windows
              * Changes for Darkside
              * Delay the activation for this much - Since user has clicked "Skip", we will read value from ECF and delay the IPP login for this much time
             */
-            SetUp.Utils.Helper mCallforHelperObj = new SetUp.Utils.Helper();
+            SetUp.Utils.Helper helper = new SetUp.Utils.Helper();
             // This is set after NextScreenNavigation has fired. A handler that reads
             // loginDeferredFor synchronously during navigation still sees the old value.
-            loginDeferredFor = mCallforHelperObj.GetRemindMeDays();
+            loginDeferredFor = helper.GetRemindMeDays();
         }
 
         /**

@@ -88,15 +88,15 @@ namespace SetUp.Windows
             return txt_LastName.Text;
         }
         public string strCompanyFile;
-        private string reamIdForUpgradeCompany = string.Empty;
+        private string realmIdForUpgradeCompany = string.Empty;
         private IPPOperationMgr mgrOps = IPPOperationMgr.IPPinstance;
         private ProxyToQB m_ProxyQB;
         const int MAXPASSWORDLEN = 32;
         const int MINPASSWORDLEN = 6;
-        const int RETRYTHERSHOLD = 2;
+        const int RETRYTHRESHOLD = 2;
 
         private Constants.IPPLOGIN_MODE m_mode;
-        private bool m_bLoginStaus;
+        private bool m_bLoginStatus;
         /// <summary>
         /// Static, so the failed-attempt count is shared by every instance of this control and
         /// survives re-creating the screen. It is incremented once per Continue press that needs a
@@ -125,12 +125,12 @@ namespace SetUp.Windows
         {
             get
             {
-                return m_bLoginStaus;
+                return m_bLoginStatus;
             }
             set
             {
-                m_bLoginStaus = value;
-                if (m_bLoginStaus == true)
+                m_bLoginStatus = value;
+                if (m_bLoginStatus == true)
                     UpdateRetryCount(true);
             }
         }
@@ -156,29 +156,29 @@ namespace SetUp.Windows
         enum IPPStates { IPP_NOT_CHECKED, IPP_READY, IPP_NOTREADY };
 
         enum UserFactor { USR_UKNOWN, USR_NEW, USR_EXIST }
-        UserFactor _mUUserState ;
-        IPPStates m_bIPPCurState;
+        UserFactor m_UserState ;
+        IPPStates m_IPPCurState;
 
         private UserFactor UserState
         {
             get
             {
-                return _mUUserState;
+                return m_UserState;
             }
             set
             {
-                _mUUserState = value;
+                m_UserState = value;
             }
         }
         private IPPStates IPPCurrentState
         {
             get
             {
-                return m_bIPPCurState;
+                return m_IPPCurState;
             }
             set
             {
-                m_bIPPCurState = value;
+                m_IPPCurState = value;
             }
         }
 
@@ -217,7 +217,7 @@ namespace SetUp.Windows
 
         private void SetDefaultView()
         {
-            ManageControllVisibility(VisibilityF.SET_USR_UNKNOWN);
+            ManageControlVisibility(VisibilityF.SET_USR_UNKNOWN);
             mgrOps.CancelLogin();
             txt_LoginEmail.Text = string.Empty;
         }
@@ -253,7 +253,7 @@ namespace SetUp.Windows
                     txt_LoginEmail.SelectionStart = txt_LoginEmail.Text.Length;
                     if (UserState == UserFactor.USR_UKNOWN)
                     {
-                        ManageControllVisibility(VisibilityF.SET_USR_UNKNOWN);
+                        ManageControlVisibility(VisibilityF.SET_USR_UNKNOWN);
                         // Once the service has answered as ready, showing the screen again does
                         // not ping it a second time.
                         if (IPPCurrentState == IPPStates.IPP_NOT_CHECKED || IPPCurrentState == IPPStates.IPP_NOTREADY)
@@ -425,7 +425,7 @@ namespace SetUp.Windows
         /// Chooses the checkbox belonging to the canvas that is showing. After a successful login,
         /// USR_EXIST makes this always read chk_ShallSync_extusr.
         /// </summary>
-        private bool IsStartSycnEnabled()
+        private bool IsStartSyncEnabled()
         {
             bool syncOption = false;
             if (UserState == UserFactor.USR_NEW)
@@ -469,7 +469,7 @@ namespace SetUp.Windows
 
             // strCompanyFile is dereferenced only when the sync box is checked, so it must be set
             // before Continue in that case. An empty value counts as "no sync".
-            if (IsStartSycnEnabled() && strCompanyFile.Equals(string.Empty) == false && IsAlreadySynced() == false)
+            if (IsStartSyncEnabled() && strCompanyFile.Equals(string.Empty) == false && IsAlreadySynced() == false)
             {
                 m_ProxyQB.TrackLoginSync(CURRENT_TRACKING_WINDOW + " : ESIOptforSync");
                 bSuccess = mgrOps.CreateIPPCompany(QBInformation.GetCurrentCompanyName(), bSample: false);
@@ -479,7 +479,7 @@ namespace SetUp.Windows
             }
             else
             {
-                if (IsStartSycnEnabled() == false)
+                if (IsStartSyncEnabled() == false)
                 {
                     m_ProxyQB.TrackLoginSync(CURRENT_TRACKING_WINDOW + " : ESIOptOutforSync");
                 }
@@ -579,7 +579,7 @@ namespace SetUp.Windows
                 if (exc.errorCode == IPPErrorCodes.invalid_login)
                 {
 
-                    ManageControllVisibility(VisibilityF.SET_PWD_ERR);
+                    ManageControlVisibility(VisibilityF.SET_PWD_ERR);
 
                 }
                 else
@@ -734,14 +734,14 @@ namespace SetUp.Windows
                     mgrOps.IsStartSyncChecked = false;
                     if (DispatchProcessing())
                     {
-                        ManageControllVisibility(VisibilityF.SET_USR_LOGGEDIN);
+                        ManageControlVisibility(VisibilityF.SET_USR_LOGGEDIN);
 
                         // After success the existing-user canvas is the one shown, so a new user's
                         // password is copied into it. If the screen comes back, that box then
                         // holds the password that was actually used.
                         pwd_extUsrPwd.Password =(UserState== UserFactor.USR_NEW)? pwd_NewPwd.Password : pwd_extUsrPwd.Password;
                         // The new-user sync choice must be copied before UserState becomes
-                        // USR_EXIST. From then on, IsStartSycnEnabled reads only
+                        // USR_EXIST. From then on, IsStartSyncEnabled reads only
                         // chk_ShallSync_extusr.
                         if (UserState != UserFactor.USR_EXIST)
                         {
@@ -752,7 +752,7 @@ namespace SetUp.Windows
                         // Read after UserState changes, so this reflects the existing-user
                         // checkbox that was just synchronised. Sync is never requested again for a
                         // mode that already has sync.
-                        mgrOps.IsStartSyncChecked = IsStartSycnEnabled() && !IsAlreadySynced() ;
+                        mgrOps.IsStartSyncChecked = IsStartSyncEnabled() && !IsAlreadySynced() ;
                         // When a host subscribes to NextScreenNavigation, the host decides what
                         // follows. Sync, the payments upgrade and the cloud update run only when
                         // this control is used alone.
@@ -875,9 +875,9 @@ namespace SetUp.Windows
                     if (mgrOps != null)
                     {
                         // Copied into a field before CallServiceForMerchantOrder, because both
-                        // that method and the background call read reamIdForUpgradeCompany.
+                        // that method and the background call read realmIdForUpgradeCompany.
                         if (!string.IsNullOrEmpty(mgrOps.IppRealmId))
-                            reamIdForUpgradeCompany = mgrOps.IppRealmId;
+                            realmIdForUpgradeCompany = mgrOps.IppRealmId;
                     }
                 }
                 catch (Exception exc)
@@ -893,13 +893,13 @@ namespace SetUp.Windows
         private void Label_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             string linkToLaunch =SyncServicesConfig.EnvConfig.Current[SyncServicesConfig.SyncService.FORGOT_PASS_SITE].ToString();
-            SendToBrowers(linkToLaunch);
+            SendToBrowser(linkToLaunch);
             if (GetRetryCount() >= 1)
                 m_ProxyQB.TrackLoginSync(CURRENT_TRACKING_WINDOW + " : ESIResetPassword");
             else
                 m_ProxyQB.TrackLoginSync(CURRENT_TRACKING_WINDOW + " : ESIForgotPasswordLink");
 
-            ManageControllVisibility(VisibilityF.FORGET_PWD_CLK);
+            ManageControlVisibility(VisibilityF.FORGET_PWD_CLK);
         }
 
         private void Label_SkipScreen(object sender, System.Windows.Input.MouseButtonEventArgs e)
@@ -909,7 +909,7 @@ namespace SetUp.Windows
             MovetoNextScreen();
         }
 
-        private void SendToBrowers(string strNavigateURI)
+        private void SendToBrowser(string strNavigateURI)
         {
             try
             {
@@ -926,7 +926,7 @@ namespace SetUp.Windows
         {
             UserState = UserFactor.USR_UKNOWN;
 
-            ManageControllVisibility(VisibilityF.CLEAR_INVALID_EMAIL_ENTERED_STATE);
+            ManageControlVisibility(VisibilityF.CLEAR_INVALID_EMAIL_ENTERED_STATE);
             DispatchProcessing();
         }
 
@@ -967,7 +967,7 @@ namespace SetUp.Windows
                 if (isEmail(txt_LoginEmail.Text) == false)
                 {
                     TraceMessage.Info("User entered an invalid e-mail id.");
-                    ManageControllVisibility(VisibilityF.INVALID_EMAIL_ENTERED);
+                    ManageControlVisibility(VisibilityF.INVALID_EMAIL_ENTERED);
                     this.Cursor = Cursors.Arrow;
                     return bUserExists;
                 }
@@ -978,12 +978,12 @@ namespace SetUp.Windows
             if (bUserExists == true)
             {
                 UserState = UserFactor.USR_EXIST;
-                ManageControllVisibility(VisibilityF.SET_EXISTINGUSR_VIS);
+                ManageControlVisibility(VisibilityF.SET_EXISTINGUSR_VIS);
             }
             else
             {
                 UserState = UserFactor.USR_NEW;
-                ManageControllVisibility(VisibilityF.SET_NEWUSR_VIS);
+                ManageControlVisibility(VisibilityF.SET_NEWUSR_VIS);
             }
             this.Cursor = Cursors.Arrow;
             return bUserExists;
@@ -1024,11 +1024,11 @@ namespace SetUp.Windows
         {
             if (txt_FirstName.Text != "")
             {
-                ManageControllVisibility(VisibilityF.NEWU_REDY_TO_CONTINUE);
+                ManageControlVisibility(VisibilityF.NEWU_REDY_TO_CONTINUE);
             }
             else
             {
-                ManageControllVisibility(VisibilityF.NEWU_DO_NOT_CONTINUE);
+                ManageControlVisibility(VisibilityF.NEWU_DO_NOT_CONTINUE);
             }
         }
 
@@ -1036,11 +1036,11 @@ namespace SetUp.Windows
         {
             if (txt_LastName.Text != "")
             {
-                ManageControllVisibility(VisibilityF.NEWU_REDY_TO_CONTINUE);
+                ManageControlVisibility(VisibilityF.NEWU_REDY_TO_CONTINUE);
             }
             else
             {
-                ManageControllVisibility(VisibilityF.NEWU_DO_NOT_CONTINUE);
+                ManageControlVisibility(VisibilityF.NEWU_DO_NOT_CONTINUE);
             }
         }
 
@@ -1074,17 +1074,17 @@ namespace SetUp.Windows
         {
             if (pwd_extUsrPwd.Password != "")
             {
-                ManageControllVisibility(VisibilityF.EXT_PWD_READY);
+                ManageControlVisibility(VisibilityF.EXT_PWD_READY);
             }
             else
             {
-                ManageControllVisibility(VisibilityF.EXT_PWD_NOTREADY);
+                ManageControlVisibility(VisibilityF.EXT_PWD_NOTREADY);
             }
             m_bFrameDirty = true;
         }
         enum VisibilityF { EXT_PWD_READY, EXT_PWD_NOTREADY, NEW_PWD_READY, NEW_PWD_NOTREADY, CONF_PWD_READY, CONF_PWD_NOTREADY, SET_USR_LOGGEDIN, SET_NEWUSR_VIS, SET_EXISTINGUSR_VIS, SET_PWD_ERR, NEW_PWD_NOTMATCH, NEW_PWD_MATCH, NEW_PWD_WRONGRULE, NEW_PWD_RIGHTRULE, NEWU_REDY_TO_CONTINUE, NEWU_DO_NOT_CONTINUE, FORGET_PWD_CLK, SET_USR_UNKNOWN, INVALID_EMAIL_ENTERED, CLEAR_INVALID_EMAIL_ENTERED_STATE };
 
-        private void ManageControllVisibility(VisibilityF eVis)
+        private void ManageControlVisibility(VisibilityF eVis)
         {
             switch (eVis)
             {
@@ -1212,7 +1212,7 @@ namespace SetUp.Windows
                     lbl_errorNewPwdNoMatch.Visibility = Visibility.Hidden;
                     lbl_errorWrongRules.Visibility = Visibility.Hidden;
                     ManageForgetPasswordControls(false);
-                    ManagePasswordErrorControlrs(false);
+                    ManagePasswordErrorControls(false);
                     TraceMessage.Info("SET_USR_LOGGEDIN");
                     break;
 
@@ -1228,12 +1228,12 @@ namespace SetUp.Windows
                     lbl_errorNewPwdNoMatch.Visibility = Visibility.Hidden;
                     lbl_errorWrongRules.Visibility = Visibility.Hidden;
                     ManageForgetPasswordControls(false);
-                    ManagePasswordErrorControlrs(false);
+                    ManagePasswordErrorControls(false);
                     TraceMessage.Info("SET_EXISTINGUSR_VIS");
                     break;
 
                 case VisibilityF.SET_PWD_ERR:
-                    ManagePasswordErrorControlrs(true);
+                    ManagePasswordErrorControls(true);
                     lbl_forgetPwd.Visibility = Visibility.Hidden;
                     break;
 
@@ -1319,14 +1319,14 @@ namespace SetUp.Windows
                         // realm-management workflow, then "SIGNIN_SRC_UNKNOWN".
                         if(string.IsNullOrEmpty(sourcetracking))
                         {
-                            string strDalawindow = OIIREALMMGMT.GetWorkFlow();
+                            string strWorkFlow = OIIREALMMGMT.GetWorkFlow();
                             if (!string.IsNullOrEmpty(Helper.SourceWorkflow))
                             {
                                 sourcetracking = Helper.SourceWorkflow;
                             }
                             else
                             {
-                                sourcetracking = !string.IsNullOrEmpty(strDalawindow) ? strDalawindow : "SIGNIN_SRC_UNKNOWN";
+                                sourcetracking = !string.IsNullOrEmpty(strWorkFlow) ? strWorkFlow : "SIGNIN_SRC_UNKNOWN";
                             }
                         }
 
@@ -1392,20 +1392,20 @@ namespace SetUp.Windows
             // Connects the widget's login-success callback to SaveOAuth. Without it, a widget
             // sign-in would never update LoginStatus or reach the host.
             ROAControl._cb += new ROAHelper.Utils.IUSHelper.DelegateLoginSuccessful(SaveOAuth);
-            string okId = txt_LoginEmail.Text;
+            string iusIntentUser = txt_LoginEmail.Text;
             bool userIdEnabled = false;
             // An email already tied to the realm overrides whatever the text box holds, and the
             // widget then gets false as the second option.
             string strMMAUserId = ProxyToQB.GetMMAUserIdOfRealm();
             if (!string.IsNullOrEmpty(strMMAUserId))
             {
-                okId = strMMAUserId;
+                iusIntentUser = strMMAUserId;
             }
             else if (FEATURESBRIDGE.OIIDuringCreateCompany() || IsNudgeUser)
             {
-                if (string.IsNullOrEmpty(okId))
+                if (string.IsNullOrEmpty(iusIntentUser))
                 {
-                    okId = ProxyToQB.GetTheAdminEmailID();
+                    iusIntentUser = ProxyToQB.GetTheAdminEmailID();
                 }
                 else
                 {
@@ -1419,10 +1419,10 @@ namespace SetUp.Windows
                 userIdEnabled = !txt_LoginEmail.IsEnabled;
             }
 
-            ROAControl.IUSOptions = new ROAHelper.Model.IUSOptions(okId, userIdEnabled);
+            ROAControl.IUSOptions = new ROAHelper.Model.IUSOptions(iusIntentUser, userIdEnabled);
             // The sign-up page is requested only when an email is already known and the sign-up
             // flow is on.
-            if (!string.IsNullOrEmpty(okId) && IsSignUpflow == true)
+            if (!string.IsNullOrEmpty(iusIntentUser) && IsSignUpflow == true)
             {
                 ROAControl.IUSOptions.OpenSignUpURL = true;
             }
@@ -1474,7 +1474,7 @@ namespace SetUp.Windows
                 if (((pwd_NewConfirm.Password.Length != 0) && (pwd_NewConfirm.Password.Length < MINPASSWORDLEN))
                     || ((pwd_NewPwd.Password.Length != 0) && (pwd_NewPwd.Password.Length < MINPASSWORDLEN)))
                 {
-                    ManageControllVisibility(VisibilityF.NEW_PWD_WRONGRULE);
+                    ManageControlVisibility(VisibilityF.NEW_PWD_WRONGRULE);
                     bResult = true;
                 }
             }
@@ -1500,15 +1500,15 @@ namespace SetUp.Windows
             }
         }
 
-        private void ManagePasswordErrorControlrs(bool bShow)
+        private void ManagePasswordErrorControls(bool bShow)
         {
             if (bShow)
             {
-                // Worked example with RETRYTHERSHOLD = 2: the first failed Continue raises the
+                // Worked example with RETRYTHRESHOLD = 2: the first failed Continue raises the
                 // count to 1 and shows cnvs_ErrPwdWrong. The second raises it to 2 and shows
                 // cnvs_Err2PwdWrong, which adds the skip link. This relies on btn_Continue_Click
                 // incrementing the count before DispatchProcessing raises the invalid-login error.
-                if (GetRetryCount() >= RETRYTHERSHOLD)
+                if (GetRetryCount() >= RETRYTHRESHOLD)
                 {
                     cnvs_Err2PwdWrong.Visibility = Visibility.Visible;
                     cnvs_ErrPwdWrong.Visibility = Visibility.Hidden;
@@ -1538,7 +1538,7 @@ namespace SetUp.Windows
 
             string strHelpUrl = string.Empty;
             ManagedCommon.Utils.QBURLBundleProxy.GetHelpUrl("article000696", ref strHelpUrl, "");
-            SendToBrowers(strHelpUrl);
+            SendToBrowser(strHelpUrl);
             TraceMessage.Info("Contact link clicked : ");
             e.Handled = true;
         }
@@ -1567,9 +1567,9 @@ namespace SetUp.Windows
         {
             // Every keystroke in the email box resets the view to the unknown-user state, which
             // clears both password boxes and both name boxes.
-            ManageControllVisibility(VisibilityF.CLEAR_INVALID_EMAIL_ENTERED_STATE);
+            ManageControlVisibility(VisibilityF.CLEAR_INVALID_EMAIL_ENTERED_STATE);
             // DYNAMIC CAPTURE OF EMAIL
-            ManageControllVisibility(VisibilityF.SET_USR_UNKNOWN);
+            ManageControlVisibility(VisibilityF.SET_USR_UNKNOWN);
             //Adding the LoginStatus check, otherwise the cc will get hung and will not respond after user clicks skip
             if ((LoginStatus == true))
             {
@@ -1590,18 +1590,18 @@ namespace SetUp.Windows
                 if (pwd_NewConfirm.Password != pwd_NewPwd.Password)
                 {
                     if (bShowError)
-                        ManageControllVisibility(VisibilityF.NEW_PWD_NOTMATCH);
+                        ManageControlVisibility(VisibilityF.NEW_PWD_NOTMATCH);
                 }
                 else
                 {
-                    ManageControllVisibility(VisibilityF.NEW_PWD_MATCH);
+                    ManageControlVisibility(VisibilityF.NEW_PWD_MATCH);
                     if ((pwd_NewConfirm.Password.Length >= MINPASSWORDLEN) && (pwd_NewConfirm.Password.Length <= MAXPASSWORDLEN))
                     {
-                        ManageControllVisibility(VisibilityF.NEWU_REDY_TO_CONTINUE);
+                        ManageControlVisibility(VisibilityF.NEWU_REDY_TO_CONTINUE);
                     }
                     else
                     {
-                        ManageControllVisibility(VisibilityF.NEWU_DO_NOT_CONTINUE);
+                        ManageControlVisibility(VisibilityF.NEWU_DO_NOT_CONTINUE);
                     }
                 }
             }
@@ -1609,7 +1609,7 @@ namespace SetUp.Windows
             {
                 // With either box empty there is nothing to compare, so any earlier mismatch error
                 // is hidden.
-                ManageControllVisibility(VisibilityF.NEW_PWD_MATCH);
+                ManageControlVisibility(VisibilityF.NEW_PWD_MATCH);
             }
             ManageConfirmPwdTextChange();
             ManageNewPwdTextChange();
@@ -1642,10 +1642,10 @@ namespace SetUp.Windows
             //if both fine
             if (pwd_NewConfirm.Password.Length >= MINPASSWORDLEN && pwd_NewConfirm.Password.Length <= MAXPASSWORDLEN)
             {
-                ManageControllVisibility(VisibilityF.CONF_PWD_READY);
+                ManageControlVisibility(VisibilityF.CONF_PWD_READY);
             }
             else
-                ManageControllVisibility(VisibilityF.CONF_PWD_NOTREADY);
+                ManageControlVisibility(VisibilityF.CONF_PWD_NOTREADY);
 
         }
         private void ManageNewPwdTextChange()
@@ -1653,10 +1653,10 @@ namespace SetUp.Windows
             //if both fine
             if (pwd_NewPwd.Password.Length >= MINPASSWORDLEN && pwd_NewPwd.Password.Length <= MAXPASSWORDLEN)
             {
-                ManageControllVisibility(VisibilityF.NEW_PWD_READY);
+                ManageControlVisibility(VisibilityF.NEW_PWD_READY);
             }
             else
-                ManageControllVisibility(VisibilityF.NEW_PWD_NOTREADY);
+                ManageControlVisibility(VisibilityF.NEW_PWD_NOTREADY);
         }
 
         private void txt_Name_LostFocus(object sender, RoutedEventArgs e)
@@ -1766,14 +1766,14 @@ namespace SetUp.Windows
         /// </summary>
         public void ReloadIUSWidget(string guestUserIDForRFA="")
         {
-            string okId = txt_LoginEmail.Text;
+            string iusIntentUser = txt_LoginEmail.Text;
             bool userIdEnabled = false;
            
             if (FEATURESBRIDGE.OIIDuringCreateCompany()|| IsNudgeUser)
             {
-                if (string.IsNullOrEmpty(okId))
+                if (string.IsNullOrEmpty(iusIntentUser))
                 {
-                    okId = ProxyToQB.GetTheAdminEmailID();
+                    iusIntentUser = ProxyToQB.GetTheAdminEmailID();
                 }
                 else
                 {
@@ -1787,10 +1787,10 @@ namespace SetUp.Windows
 
             // The guest id replaces the email only when a realm already exists.
             if (string.IsNullOrEmpty(guestUserIDForRFA)==false && string.IsNullOrEmpty(FEATURESBRIDGE.GetRealmId())==false)
-                okId = guestUserIDForRFA;
+                iusIntentUser = guestUserIDForRFA;
 
-            ROAControl.IUSOptions = new ROAHelper.Model.IUSOptions(okId, userIdEnabled);
-            if (!string.IsNullOrEmpty(okId) && IsSignUpflow == true)
+            ROAControl.IUSOptions = new ROAHelper.Model.IUSOptions(iusIntentUser, userIdEnabled);
+            if (!string.IsNullOrEmpty(iusIntentUser) && IsSignUpflow == true)
             {
                 ROAControl.IUSOptions.OpenSignUpURL = true;
             }
@@ -1823,9 +1823,9 @@ namespace SetUp.Windows
             var ownerLastName = string.Empty;
             //create an object for MerchantOrder for this company and then pass that as input param to below function 
             CDM.MerchantOrder merchantOrderToBeCreated = new CDM.MerchantOrder();
-            if (!string.IsNullOrEmpty(reamIdForUpgradeCompany))
+            if (!string.IsNullOrEmpty(realmIdForUpgradeCompany))
             {
-                merchantOrderToBeCreated.RealmId = reamIdForUpgradeCompany;
+                merchantOrderToBeCreated.RealmId = realmIdForUpgradeCompany;
             }
             // Empty when the text box does not pass isEmail. The service then receives an empty
             // email, not the raw text.
@@ -1961,7 +1961,7 @@ namespace SetUp.Windows
                     qbProxy.SetMerchantOrderID(companyMerchantOrder.Id);
                     // The new order's realm is used for setup only when the company had no realm
                     // before the upgrade.
-                    if (string.IsNullOrEmpty(reamIdForUpgradeCompany) == true)
+                    if (string.IsNullOrEmpty(realmIdForUpgradeCompany) == true)
                     {
                         QBInformation.SetRealmToBeUsedForSetup(companyMerchantOrder.RealmId);
                     }
@@ -1995,7 +1995,7 @@ namespace SetUp.Windows
                     try
                     {
                         //Call Recommend. Provide RealmId and User email id. Output will be a bool.
-                        if (_onBoardingServiceAccessCons.Recommend(reamIdForUpgradeCompany, currentEmailId))
+                        if (_onBoardingServiceAccessCons.Recommend(realmIdForUpgradeCompany, currentEmailId))
                         {
                             try
                             {
@@ -2044,14 +2044,14 @@ namespace SetUp.Windows
             {
                 string ownerDLLPath = Assembly.GetExecutingAssembly().Location;
                 TraceMessage.Info("IPP dll location - " + ownerDLLPath);
-                string ownerDLLDiretory = Directory.GetParent(ownerDLLPath).FullName;
-                Assembly iusbrandingAssembly = null;
-                iusbrandingAssembly = Assembly.LoadFrom(Path.Combine(
-                    ownerDLLDiretory, "OnBoardingServiceAccessImpl.dll"));
+                string ownerDLLDirectory = Directory.GetParent(ownerDLLPath).FullName;
+                Assembly onBoardingImplAssembly = null;
+                onBoardingImplAssembly = Assembly.LoadFrom(Path.Combine(
+                    ownerDLLDirectory, "OnBoardingServiceAccessImpl.dll"));
 
-                TraceMessage.Info("PaaF onboarding service access dll location - " + iusbrandingAssembly.Location);
+                TraceMessage.Info("PaaF onboarding service access dll location - " + onBoardingImplAssembly.Location);
 
-                var consumerImplType = iusbrandingAssembly.GetType("OnBoardingServiceAccess.Consumer.OnBoardingServiceAccessConsumerImpl");
+                var consumerImplType = onBoardingImplAssembly.GetType("OnBoardingServiceAccess.Consumer.OnBoardingServiceAccessConsumerImpl");
                 // GetInstanceForNewCompany must be a public parameterless method.
                 // MethodInfo.Invoke ignores the target object for a static method, and a missing
                 // type or method ends in the catch below.
