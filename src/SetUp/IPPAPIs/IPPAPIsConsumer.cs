@@ -120,9 +120,6 @@ namespace SetUp.IPPAPIs
         /// <returns></returns>
         public bool DoesUserExists(string userID)
         {
-            // This value is never used; the request below reads the endpoint from config again.
-            string endPoint = EnvConfig.Current[SyncService.DoesUserExistEndPoint].ToString();
-
             HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(EnvConfig.Current[SyncService.DoesUserExistEndPoint]);
             webRequest.Method = "POST";
             webRequest.Timeout = INT_TIMEOUT;
@@ -201,8 +198,7 @@ namespace SetUp.IPPAPIs
                 AccessKeySecret = AccessTokenSecret
             };
 
-            LoginTokens tokens = new LoginTokens() { OAuthTokens = this.OAuthTokens, OpaqueToken = Opaque_token };
-            return tokens;
+            return new LoginTokens() { OAuthTokens = this.OAuthTokens, OpaqueToken = Opaque_token };
         }
 
         /// <summary>
@@ -280,8 +276,7 @@ namespace SetUp.IPPAPIs
                 AccessKeySecret = AccessTokenSecret
             };
 
-            LoginTokens tokens = new LoginTokens() { OAuthTokens = this.OAuthTokens, OpaqueToken = Opaque_token };
-            return tokens;
+            return new LoginTokens() { OAuthTokens = this.OAuthTokens, OpaqueToken = Opaque_token };
         }
 
         /// <summary>

@@ -130,8 +130,7 @@ namespace SetUp.QIM
             SetUp.Utils.OAuthWebRequestProcessor oauthWebRequestProcessor = new SetUp.Utils.OAuthWebRequestProcessor(oAuthToken);
             string userInfoResponse = oauthWebRequestProcessor.SendWebRequest(EnvConfig.Current[SyncService.IPPGetUserInfo].ToString(), "GET", string.Empty, IPP_USER_INFO_TIMEOUT);
 
-            IPPUserInfo information = ParseIPPUserInfoFromXML(userInfoResponse);
-            return information;
+            return ParseIPPUserInfoFromXML(userInfoResponse);
         }
         #region IUS related functions
 
@@ -235,7 +234,6 @@ namespace SetUp.QIM
         /// </summary>
         public void SaveOAuthDetails(SetUp.IPPCommonTypes.OIIUserInfo OIIUser, OAuthCredentials oAuth)
         {
-            DataSyncUtils.QBIdentityManagerRecord rec = m_QIMCache.GetRecord();
             try
             {
                 IPPUserInfo userInfo = new IPPUserInfo(OIIUser.AuthId, false, OIIUser.UserId, OIIUser.UserId, OIIUser.UserId, OIIUser.LName, OIIUser.FName, string.Empty);

@@ -334,8 +334,7 @@ namespace SetUp.Utils
         {
 
             UTF8Encoding encoding = new UTF8Encoding();
-            String constructedString = encoding.GetString(characters);
-            return (constructedString);
+            return encoding.GetString(characters);
         }
 
         public static string GetQBHAPId(string strHAPID)
@@ -343,8 +342,7 @@ namespace SetUp.Utils
             // Plain Replace rather than string.Format, and the ID is inserted unescaped. For
             // example, "abc" gives hapid=abc&action=show...
             string helpCommandFormat = "qbw:qbhelp?hapid={0}&action=show&scope=topicAndContext&mode=default";
-            string modified = helpCommandFormat.Replace("{0}", strHAPID);
-            return modified;
+            return helpCommandFormat.Replace("{0}", strHAPID);
         }
 
         /// <summary>
@@ -485,7 +483,7 @@ namespace SetUp.Utils
                         bool coreOrPayrollGrantExists = FEATURESBRIDGE.checkIfCoreOrPayrollGrantExits(pmtRealm);
                         if (isUserMMAOfRealm && !coreOrPayrollGrantExists)
                         {
-                            TraceMessage.Info(string.Format("Payments Realm can be reused"));
+                            TraceMessage.Info("Payments Realm can be reused");
                             ProxyToQB.TrackOIIRealmMergeEvent("checkifPaymentsRealmCanbeReused", "TRUE");
                             return true;
                         }
@@ -716,8 +714,7 @@ namespace SetUp.Utils
                     ProxyToQB.TrackOIIRealmMergeEvent("UpdateCompanyDataToCloudAsync", "InputRealmTriggered");
                     // For reuse, the company info read from the file replaces any rm that was
                     // passed in. This read happens on the calling thread.
-                    IRealm tmprm = config.iusClass.ReadCompanyInfo(false);
-                    config.irm = tmprm;
+                    config.irm = config.iusClass.ReadCompanyInfo(false);
                     config.inputRealmID = inputRealm;                    
                 }
                 if(OIISignInSrc != null)
@@ -827,8 +824,7 @@ namespace SetUp.Utils
                     if (false == string.IsNullOrEmpty(config.realmId))
                     {
                         config.iusClass.SyncDataToCloud(config.realmId, config.irm);
-                        ResultData createdRealm = new ResultData(string.Empty, string.Empty);
-                        e.Result = createdRealm;                       
+                        e.Result = new ResultData(string.Empty, string.Empty);
                     }                  
                     else if (false == string.IsNullOrEmpty(config.inputRealmID))
                     {
@@ -836,8 +832,7 @@ namespace SetUp.Utils
                         config.irm.realmId = config.inputRealmID;
                         // The result is assigned before the grant reset and company update, so the
                         // completion handler stores the realm even if those calls throw.
-                        ResultData createdRealm = new ResultData(config.irm.realmId, config.srcforOIISignIn);
-                        e.Result = createdRealm;
+                        e.Result = new ResultData(config.irm.realmId, config.srcforOIISignIn);
                         config.iusClass.ResetGrants();
                         config.iusClass.UpdateCompanyInfo(ref config.irm);
                         ProxyToQB.TrackOIIRealmMergeEvent("UpdateCompanyDataToCloudInternal", "InputRealmSyncCloudwithGrant");
@@ -852,8 +847,7 @@ namespace SetUp.Utils
                             if (true == string.IsNullOrEmpty(tmprm.realmId))
                             {
                                 config.iusClass.CreateRealm(ref tmprm);
-                                ResultData createdRealm = new ResultData(tmprm.realmId, config.srcforOIISignIn);
-                                e.Result = createdRealm;
+                                e.Result = new ResultData(tmprm.realmId, config.srcforOIISignIn);
                                 config.iusClass.UpdateCompanyInfo(ref tmprm);
                             }
                         }
@@ -866,8 +860,7 @@ namespace SetUp.Utils
                         // non-admin with neither realm ID set reaches no branch and gets no
                         // result.
                         config.iusClass.CreateRealm(ref config.irm);
-                        ResultData createdRealm = new ResultData(config.irm.realmId, config.srcforOIISignIn);
-                        e.Result = createdRealm;
+                        e.Result = new ResultData(config.irm.realmId, config.srcforOIISignIn);
                         config.iusClass.UpdateCompanyInfo(ref config.irm);
                     }
                 }
@@ -916,13 +909,10 @@ namespace SetUp.Utils
         {
             // Returns true only when the user confirms sending the access request.
             string msgBoxText = "";
-            bool result = false;
             EISIntegration.EISData eisData = EISIntegration.EISData.GetEISDataInstance();
             msgBoxText = "It looks like your email (" + QBIdentityManager.Instance.GetIAMUserEmailID() + "), is not registered with this quickbooks version for <b> account maintenance.</b> <br> <br>" +
                    " Do you want to send an access request to the admin (" + eisData.GetPrimaryCACIEmailID() + ")?";
-            result = FEATURESBRIDGE.QBConfirmMessage("Request Access", msgBoxText);
-
-            return result;
+            return FEATURESBRIDGE.QBConfirmMessage("Request Access", msgBoxText);
         }
 
         private static void RespondDoNotRequestMessage()

@@ -104,8 +104,7 @@ namespace SetUp.Utils
                     if (!(consumerRequest is ConsumerRequest))
                         throw new Exception("Error: IConsumerRequest instance not found to be ConsumerRequest type.");
 
-                    var consumerRequestAsConsumerReuqest = consumerRequest as ConsumerRequest;
-                    var webRequest = consumerRequestAsConsumerReuqest.ToWebRequest();
+                    var webRequest = (consumerRequest as ConsumerRequest).ToWebRequest();
 
                     // The caller's verb is applied as given, the same verb the request was signed with.
                     webRequest.Method = sMethod;
@@ -294,8 +293,7 @@ namespace SetUp.Utils
                     if (!(consumerRequest is ConsumerRequest))
                         throw new Exception("Error: IConsumerRequest instance not found to be ConsumerRequest type.");
 
-                    var consumerRequestAsConsumerReuqest = consumerRequest as ConsumerRequest;
-                    var webRequest = consumerRequestAsConsumerReuqest.ToWebRequest();
+                    var webRequest = (consumerRequest as ConsumerRequest).ToWebRequest();
 
                     webRequest.Method = sMethod;
                     webRequest.Timeout = sRequestTimeOut;// For Primes call need to increase this Request Timeout attribute to more mins by passing sRequestTimeOut > default value.
@@ -337,7 +335,6 @@ namespace SetUp.Utils
 
         private String SendRequest(string sUrl, string sMethod, string sData, Dictionary<string, string> headers, ref HttpStatusCode responseStatusCode, bool isHttpResponseNeeded)
         {
-            String responseData = String.Empty;
             return SendWebRequestOAuth2(sUrl, sMethod, sData, ref responseStatusCode, isHttpResponseNeeded, headers);
         }
 
@@ -458,7 +455,6 @@ namespace SetUp.Utils
 
         public String PostWebRequestForXmlContentType(string sUrl, string sData, Dictionary<string, string> headers)
         {
-            var responseData = String.Empty;
             // Always uses the OAuth 2 path.
             return PostWebRequestForXmlContentTypeOAuth2(sUrl, sData, headers);
         }

@@ -120,7 +120,7 @@ namespace SetUp.Windows
             }
             // Enum fields default to the first member, so an unset state equals STATE_UKNOWN and
             // triggers a lookup.
-            if ((int)m_loginSyncState == (int)IPPLoginSyncState.IPPLOGINSYNC_STATES.STATE_UKNOWN)
+            if (m_loginSyncState == IPPLoginSyncState.IPPLOGINSYNC_STATES.STATE_UKNOWN)
                 m_loginSyncState = IPPLoginSyncState.GetCurrentState(m_strCompanyfile);
 
             switch(m_loginSyncState)

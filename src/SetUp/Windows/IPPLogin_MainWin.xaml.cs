@@ -807,8 +807,7 @@ namespace SetUp.Windows
             {
                 // The URL is passed to the shell to open in the default browser. A launch failure
                 // is only logged.
-                ProcessStartInfo sInfo = new ProcessStartInfo(navigateUri);
-                Process.Start(sInfo);
+                Process.Start(new ProcessStartInfo(navigateUri));
             }
             catch (Exception ex)
             {
@@ -1719,7 +1718,7 @@ namespace SetUp.Windows
                         // The reminder dialog is shown only when the realm-management switch is
                         // on. Otherwise a positive choice is stored in loginDeferredFor without
                         // any dialog or tracking.
-                        if ((int)loginDeferredFor > 0 && isRedirectToMSLogin)
+                        if (loginDeferredFor > 0 && isRedirectToMSLogin)
                         {
 
                             // Singular or plural wording. A value of 1 gives "day" and anything

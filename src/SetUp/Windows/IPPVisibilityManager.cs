@@ -150,8 +150,7 @@ namespace SetUp.Windows
             try
             {
                 _bIPPReady = true;
-                IPPOperationMgr ippOpMgr = IPPOperationMgr.IPPinstance;
-                _bIPPReady = ippOpMgr.PingIPPHealth();
+                _bIPPReady = IPPOperationMgr.IPPinstance.PingIPPHealth();
                 if (!_bIPPReady)
                 {
                      IPPVisibilityManagerErrCodes.SetLastError(IPPVisibilityManagerErrCodes.ErrorId.IPPNotReady);

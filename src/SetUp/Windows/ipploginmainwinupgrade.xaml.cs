@@ -868,8 +868,7 @@ namespace SetUp.Windows
         {
             if (ProxyToQB.IsSupportedSKUForEcosysytem() && (QBIdentityManager.Instance.GetOauthTokens() != null) && (m_ProxyQB.UserHasMAS() == false))
             {
-                short bPaafStatus = PAAFBOARDED;
-                m_ProxyQB.SetPaafStatusFromESI(bPaafStatus);
+                m_ProxyQB.SetPaafStatusFromESI(PAAFBOARDED);
                 try
                 {
                     if (mgrOps != null)
@@ -913,8 +912,7 @@ namespace SetUp.Windows
         {
             try
             {
-                ProcessStartInfo sinfo = new ProcessStartInfo(strNavigateURI);
-                System.Diagnostics.Process.Start(sinfo);
+                System.Diagnostics.Process.Start(new ProcessStartInfo(strNavigateURI));
             }
             catch (Exception exc)
             {
@@ -1382,7 +1380,7 @@ namespace SetUp.Windows
             {
                 TraceMessage.Info("Exception in SaveOAuth, Starting the callback for exception.");
                 UpgradeCallback?.Invoke(RoaStatus.OII_GENERAL_EXCEPTION);
-                TraceMessage.Error(ex.Message.ToString());
+                TraceMessage.Error(ex.Message);
             }
             return ROAHelper.IUSStatusCode.OKForWidget;
         }
@@ -1936,8 +1934,7 @@ namespace SetUp.Windows
                 // order from FindAndCreateMerchantAccount falls through to not boarded.
                 if ((companyMerchantOrder != null) && (companyMerchantOrder.Status == CDM.DecisionEnum.ACCEPT) && (string.IsNullOrEmpty(companyMerchantOrder.Id) == false) && companyMerchantOrder.Id != "")
                 {
-                    short bPaafStatus = PAAFBOARDED;
-                    qbProxy.SetPaafStatusFromESI(bPaafStatus);
+                    qbProxy.SetPaafStatusFromESI(PAAFBOARDED);
                     short bIPNPaymentEnabled = 1;
                     qbProxy.SetIPNPaymentInfoFromESI(bIPNPaymentEnabled);
                     m_ProxyQB.SetIpnEmail(companyMerchantOrder.BusinessInfo.BusinessEmail.Address);
@@ -1950,9 +1947,9 @@ namespace SetUp.Windows
                         tmAuthInfo.RootID = companyMerchantOrder.RealmId;
                         var objAccessCredentials = new NAAUTHTOOLLib.AccessCredentials();
                         int nValue;
-                        NAAUTHTOOLLib.CredentialsInfo credentialAccess = ((NAAUTHTOOLLib.IAccessCredentialsNonScriptable)objAccessCredentials).GetCredentialsAccess(out nValue);
+                        NAAUTHTOOLLib.CredentialsInfo credentialAccess = objAccessCredentials.GetCredentialsAccess(out nValue);
                         credentialAccess.set_AutoLoginStatus(nValue, true);
-                        ((NAAUTHTOOLLib.ICredentialsInfo)credentialAccess)[nValue] = true;
+                        credentialAccess[nValue] = true;
                         credentialAccess.set_DefaultCredentials(nValue, autoLoginToken);
                     }
                     catch (Exception)
@@ -1969,8 +1966,7 @@ namespace SetUp.Windows
                 }
                 else
                 {
-                    short bPaafStatus = PAAFNOTBOARDED;
-                    qbProxy.SetPaafStatusFromESI(bPaafStatus);
+                    qbProxy.SetPaafStatusFromESI(PAAFNOTBOARDED);
                     m_ProxyQB.PAAFEventTracker(PAAFEvents.PAAFUpgraderNotBoarded);
                 }
             };
@@ -2045,8 +2041,7 @@ namespace SetUp.Windows
                 string ownerDLLPath = Assembly.GetExecutingAssembly().Location;
                 TraceMessage.Info("IPP dll location - " + ownerDLLPath);
                 string ownerDLLDirectory = Directory.GetParent(ownerDLLPath).FullName;
-                Assembly onBoardingImplAssembly = null;
-                onBoardingImplAssembly = Assembly.LoadFrom(Path.Combine(
+                Assembly onBoardingImplAssembly = Assembly.LoadFrom(Path.Combine(
                     ownerDLLDirectory, "OnBoardingServiceAccessImpl.dll"));
 
                 TraceMessage.Info("PaaF onboarding service access dll location - " + onBoardingImplAssembly.Location);
