@@ -4,7 +4,6 @@ using System.Text;
 using System.Collections.Generic;
 using System.IO;
 
-using ManagedFramework=ManagedConfigEngine;
 namespace SetUp.Utils
 {
 
@@ -120,7 +119,7 @@ namespace SetUp.Utils
             // or the global switch is off.
             if(!OIIREALMMGMT.OnlyLimitedSkipForAdmin() || !isRealmManagmentGlobalSwitchOn())
             {
-                if (ManagedFramework.Helper.IsNullOrEmpty(SourceWorkflow))
+                if (ManagedConfigEngine.Helper.IsNullOrEmpty(SourceWorkflow))
                 {
                     objDefaultRemindMeTologin.Add(new RemindMeToLogin("Never", 0));
                 }
@@ -137,7 +136,7 @@ namespace SetUp.Utils
         {
             bool ret = false;
             // Only the exact text "1" enables the skip count.
-            if (ManagedFramework.ConfigEngine.Instance.GetValue("REALMMANAGEMENT", "IsSKipCountEnabled") == "1")
+            if (ManagedConfigEngine.ConfigEngine.Instance.GetValue("REALMMANAGEMENT", "IsSKipCountEnabled") == "1")
             {
                 ret = true;
             }
@@ -146,7 +145,7 @@ namespace SetUp.Utils
         public int GetRemindMeDays()
         {
             int remindMeDays;
-            string frequencyDays = ManagedFramework.ConfigEngine.Instance.GetValue("REALMMANAGEMENT", "OIIFILEOPEN", "RemindMeFrequency");
+            string frequencyDays = ManagedConfigEngine.ConfigEngine.Instance.GetValue("REALMMANAGEMENT", "OIIFILEOPEN", "RemindMeFrequency");
             // Null or empty uses DefaultRemindMeDays (7). Non-numeric text throws to the caller.
             if (string.IsNullOrEmpty(frequencyDays))
             {
@@ -199,7 +198,7 @@ namespace SetUp.Utils
                 {
                     workflow = "CompanyfileCreate";
                 }
-                data = ManagedFramework.ConfigEngine.Instance.GetValue(DCE_CONFIG_GROUP, workflow, "Frequency");
+                data = ManagedConfigEngine.ConfigEngine.Instance.GetValue(DCE_CONFIG_GROUP, workflow, "Frequency");
                 // Only null falls back to the built-in choices. An empty string is passed on
                 // unchanged.
                 if (data == null)

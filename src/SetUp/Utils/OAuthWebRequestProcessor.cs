@@ -71,7 +71,7 @@ namespace SetUp.Utils
                     var consumerRequest = session.Request();
                     consumerRequest.Context.Nonce = Guid.NewGuid().ToString();
 
-                    // To support querystring parameters, we need to pass it as part of the UR      L and signal via the method
+                    // To support querystring parameters, we need to pass it as part of the URL and signal via the method
                     if (sMethod.ToUpperInvariant() == GET)
                     {
                         // The query pairs become part of the signed URI. For example, sData
@@ -268,7 +268,7 @@ namespace SetUp.Utils
                     var consumerRequest = session.Request();
                     consumerRequest.Context.Nonce = Guid.NewGuid().ToString();
 
-                    // To support querystring parameters, we need to pass it as part of the UR      L and signal via the method
+                    // To support querystring parameters, we need to pass it as part of the URL and signal via the method
                     if (sMethod.ToUpperInvariant() == GET)
                     {
                         var request = new Uri(sData.Length > 0 ? sUrl + "?" + sData : sUrl);

@@ -5,7 +5,6 @@ using ROAHelper.Utils;
 using ROAHelper.Model;
 using SetUp.QIM;
 using SetUp.QIM.Utils;
-using ManagedFramework = ManagedConfigEngine;
 using ManagedCommon.Utils.Tracing;
 
 namespace SetUp.Utils

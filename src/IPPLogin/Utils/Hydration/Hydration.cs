@@ -96,8 +96,6 @@ namespace IPPLogin.Utils.Hydration
             catch (WebException wex)
             {
                 TraceMessage.Error(wex.ToString());
-                // This call has no effect because its result is discarded.
-                wex.ToString();
                 HttpWebResponse errorResponse = (HttpWebResponse)wex.Response;
                 if (errorResponse != null)
                 {
