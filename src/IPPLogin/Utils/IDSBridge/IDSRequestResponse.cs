@@ -44,9 +44,8 @@ namespace IPPLogin.Utils.IDSBridge
 
                 SetUp.Utils.OAuthWebRequestProcessor requestProcessor = new SetUp.Utils.OAuthWebRequestProcessor(oAuthToken);
 
-                // The processor updates this status by ref. It starts as Unauthorized so that a
-                // call which never sets it still does not look like success.
-                retVal = HttpStatusCode.Unauthorized;
+                // The processor updates this status by ref. It starts as Unauthorized (above) so
+                // that a call which never sets it still does not look like success.
                 webResponse = requestProcessor.SendWebRequest(targetURL, "GET", string.Empty, additionalHttpHeaders, ref retVal);
                 if (retVal != HttpStatusCode.OK)
                 {
